@@ -1,0 +1,162 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using DalviVio.Presentation;
+
+namespace DalviVio.Core
+{
+    public class HTTPServer
+    {
+        #region Properties
+        //Listens on all interfaces for incoming connections
+        private TcpListener listener;
+        public bool ServerRunning { get; set; }
+        private Thread TcpServerThread;
+        private Thread TcpHandleClientThread;
+        private Encoding enc = Encoding.UTF8;
+        private IApplicationController _appController;
+        private MSFSPadController _controller;
+        #endregion
+        #region Constructor
+        public HTTPServer(IApplicationController appController)
+        {
+            _appController = appController;
+            _controller = new MSFSPadController(_appController);
+        }
+        #endregion
+        /// <summary>
+        /// Method that starts listening on passed port.
+        /// </summary>
+        /// <param name="port"></param>
+        public void Start(int port)
+        {
+            //Start listening on port
+            if (listener == null)
+                listener = new TcpListener(IPAddress.Any, port);
+
+            TcpServerThread = new Thread(Listen);
+            TcpServerThread.Start();
+            ServerRunning = true;
+        }
+        /// <summary>
+        /// Method stopping the server
+        /// </summary>
+        public void Stop()
+        {
+            ServerRunning = false;
+        }
+        /// <summary>
+        /// Main loop of listening thread
+        /// </summary>
+        private void Listen()
+        {
+            try
+            {
+                listener.Start();
+
+                //Loop while the server is running
+                while (ServerRunning)
+                {
+                    try
+                    {
+                        TcpClient c = listener.AcceptTcpClient();
+                        TcpHandleClientThread = new Thread(HandleIncomingConnections);
+                        TcpHandleClientThread.Start(c);
+                        
+                    }
+                    catch
+                    {
+                        //Do nothing
+                    }
+                }
+                if (listener != null)
+                {
+                    listener.Stop();
+                    listener = null;
+                }
+
+            }
+            catch(SocketException ex)
+            {
+                if(ex.ErrorCode == 10048)
+                {
+                    ServerRunning = false;
+                    _appController.ChangeServerStatus(false);
+                    _appController.PortInUse();
+                }
+            }
+        }
+        /// <summary>
+        /// Method that reads the data off the incoming stream.
+        /// </summary>
+        /// <param name="c"></param>
+        private void HandleIncomingConnections(object c)
+        {
+            try
+            {
+                while (ServerRunning)
+                {
+                    String request = null;
+                    byte[] requestBody = null;
+
+                    TcpClient client = (TcpClient)c;
+                    //Get the incoming data
+                    NetworkStream stream = client.GetStream();
+                    request = BufferToString(stream);
+
+                    HTTPRequest r = new HTTPRequest(request);
+
+                    if(r.Headers.ContainsKey("Expect") && r.Headers["Expect"] == "100-continue")
+                    {
+                        requestBody = enc.GetBytes("HTTP/1.1 100 Continue");
+                        stream.Write(requestBody, 0, requestBody.Length);
+
+                        request = BufferToString(stream);
+
+                        r.Body = request;
+                    }
+
+                    //Write the http response back then close connection.
+                    requestBody = _controller.GetResponse(r);
+                    stream.Write(requestBody, 0, requestBody.Length);
+
+                    stream.Close();
+                    client.Dispose();
+                    client.Close();
+                }
+            }
+            catch (Exception)
+            {
+                //Do Nothing
+            }
+        }
+        /// <summary>
+        /// Read bytes off of stream and return string.
+        /// </summary>
+        /// <param name="stream"></param>
+        /// <returns></returns>
+        private String BufferToString(NetworkStream stream)
+        {
+            //Create a MemoryStream so it will continue to read until the end of all the incoming data.
+            MemoryStream ms = new MemoryStream();
+            Byte[] bytes = new Byte[256];
+
+            //Loop that will keep reading until all incoming data gets stored to MemoryStream
+            do
+            {
+                int readBytes = stream.Read(bytes, 0, bytes.Length);
+                if(readBytes == 0)
+                {
+                    return null;
+                }
+                ms.Write(bytes, 0, readBytes);
+            }
+            while (stream.DataAvailable);
+
+            return enc.GetString(ms.ToArray());
+        }
+    }
+}

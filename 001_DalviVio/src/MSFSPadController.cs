@@ -976,6 +976,7 @@ namespace DalviVio
                     if (tab[1] == "red" || tab[1] == "blue" || tab[1] == "orange")
                     {
                         _appController.Settings.GpsIcon = tab[1];
+                        _appController.Settings.Save();
                     }
                 }
             }

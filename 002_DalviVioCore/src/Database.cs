@@ -926,7 +926,7 @@ pilotbookId INTEGER default 0);";
         /// calls itself again until one is. The connection is released in finally, so it is freed
         /// even when the command throws.
         /// </summary>
-        public static SQLiteDataReader GetNavdataReader(string command)
+        public static SQLiteDataReader GetNavdataReader(string command, params SQLiteParameter[] parameters)
         {
             SQLiteDataReader reader = null;
             try
@@ -935,11 +935,12 @@ pilotbookId INTEGER default 0);";
                 if (conn != null)
                 {
                     SQLiteCommand cmd = new SQLiteCommand(command, conn);
+                    cmd.Parameters.AddRange(parameters);
                     reader = cmd.ExecuteReader();
                 }
                 else
                 {
-                    reader = Database.GetNavdataReader(command);
+                    reader = Database.GetNavdataReader(command, parameters);
                 }
             }
             finally
@@ -989,7 +990,7 @@ pilotbookId INTEGER default 0);";
         /// The same pattern as the navdata reader, but against the "SETTINGS" connection. The key
         /// passed to GetConnection must match the one passed to ReleaseConn.
         /// </summary>
-        public static SQLiteDataReader GetDalviVioReader(string command)
+        public static SQLiteDataReader GetDalviVioReader(string command, params SQLiteParameter[] parameters)
         {
             SQLiteDataReader reader = null;
             try
@@ -998,11 +999,12 @@ pilotbookId INTEGER default 0);";
                 if (conn != null)
                 {
                     SQLiteCommand cmd = new SQLiteCommand(command, conn);
+                    cmd.Parameters.AddRange(parameters);
                     reader = cmd.ExecuteReader();
                 }
                 else
                 {
-                    reader = Database.GetDalviVioReader(command);
+                    reader = Database.GetDalviVioReader(command, parameters);
                 }
             }
             finally
@@ -1017,7 +1019,7 @@ pilotbookId INTEGER default 0);";
         /// Runs schema and data statements against the settings database. A single call may hold
         /// several statements separated by semicolons, and the upgrade steps above depend on that.
         /// </summary>
-        public static void DalviVioWrite(string command)
+        public static void DalviVioWrite(string command, params SQLiteParameter[] parameters)
         {
             try
             {
@@ -1027,13 +1029,14 @@ pilotbookId INTEGER default 0);";
                     using (var cmd = conn.CreateCommand())
                     {
                         cmd.CommandText = command;
+                        cmd.Parameters.AddRange(parameters);
                         cmd.ExecuteNonQuery();
                         cmd.Dispose();
                     }
                 }
                 else
                 {
-                    DalviVioWrite(command);
+                    DalviVioWrite(command, parameters);
                 }
             }
             finally

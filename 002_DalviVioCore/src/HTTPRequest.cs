@@ -33,8 +33,8 @@ namespace DalviVio.Core
 				return;
 			} 
 
-			// Lines are split on Environment.NewLine, so input must use the same line ending.
-			foreach(string s in str.Split(new string[] {Environment.NewLine}, StringSplitOptions.None)) {
+			// Lines are split on the CRLF that HTTP puts at the end of each line.
+			foreach(string s in str.Split(new string[] {"\r\n"}, StringSplitOptions.None)) {
 				
 				// Groups: 1 method, 2 path starting with "/", 4 query after "?". An unmatched
 				// group yields "", not null.

@@ -184,7 +184,7 @@ namespace DalviVio.Core
         /// Returns "" when the key is absent or on any error. A present key holding null or a
         /// non-string value yields null or an exception (swallowed), not "".
         /// </summary>
-        private static string readValue(string name)
+        internal static string readValue(string name)
         {
             RegistryKey local = Registry.CurrentUser;
             string value = "";

@@ -1,7 +1,6 @@
 using DalviVio.Core.Class.Util;
 using DalviVio.Core.Model;
 using DalviVio.Core.Util;
-using DalviVio.Core.Util.Connect;
 using System.IO;
 
 namespace DalviVio.Core

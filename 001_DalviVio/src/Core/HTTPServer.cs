@@ -47,6 +47,7 @@ namespace DalviVio.Core
         public void Stop()
         {
             ServerRunning = false;
+            listener?.Stop();
         }
         /// <summary>
         /// Main loop of listening thread

@@ -1626,7 +1626,7 @@ namespace DalviVio
                         dirType = "file";
                     }
 
-                    toReturn += "{\"name\":\"" + d.Split('\\').Last() + "\",\"type\":\"" + dirType + "\"},";
+                    toReturn += "{\"name\":\"" + d.Split('\\', '/').Last() + "\",\"type\":\"" + dirType + "\"},";
                 }
                 if (dir.Length > 0)
                 {
@@ -1693,7 +1693,7 @@ namespace DalviVio
                 {
                     if (d.EndsWith(".png") || d.EndsWith(".jpg") || d.EndsWith(".jpeg") || d.EndsWith(".bmp"))
                     {
-                        toReturn += "{\"name\":\"/documents/" + path + "/" + d.Split('\\').Last() + "\"},";
+                        toReturn += "{\"name\":\"/documents/" + path + "/" + d.Split('\\', '/').Last() + "\"},";
                     }
                 }
                 if (dir.Length > 0)
@@ -1713,7 +1713,7 @@ namespace DalviVio
                 {
                     if (d.EndsWith(".png") || d.EndsWith(".jpg"))
                     {
-                        toReturn += "{\"name\":\"/demo/chart/" + d.Split('\\').Last() + "\"},";
+                        toReturn += "{\"name\":\"/demo/chart/" + d.Split('\\', '/').Last() + "\"},";
                     }
                 }
                 if (dir.Length > 0)
@@ -2238,7 +2238,7 @@ namespace DalviVio
                 {
                     if (fpl.EndsWith(".pln") || fpl.EndsWith(".PLN"))
                     {
-                        list.Add(fpl.Split('\\').Last());
+                        list.Add(fpl.Split('\\', '/').Last());
                     }
                 }
             }

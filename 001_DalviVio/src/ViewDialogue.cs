@@ -38,7 +38,7 @@ namespace DalviVio
             ClientSize = new Size(522, 187);
             Controls.AddRange(new Control[] { titleLabel, textLabel, yesButton, noButton });
             FormBorderStyle = FormBorderStyle.None;
-            StartPosition = FormStartPosition.CenterParent;
+            StartPosition = FormStartPosition.CenterScreen;
             Text = title;
         }
 

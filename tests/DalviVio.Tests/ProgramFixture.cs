@@ -42,6 +42,9 @@ namespace DalviVio.Tests
             Directory.CreateDirectory(cfgFolder);
             File.WriteAllText(Path.Combine(cfgFolder, "UserCfg.opt"), "Version 1\nInstalledPackagesPath \"" + Packages + "\"\n");
             File.WriteAllText(Transcript, "");
+            // The runtime under the program's name, as the build puts it beside DalviVio.exe.
+            File.Copy("/usr/bin/mono-sgen", Path.Combine(ProgramFolder, "DalviVio"));
+            Process.Start("chmod", "+x \"" + Path.Combine(ProgramFolder, "DalviVio") + "\"").WaitForExit();
 
             // A new folder: the program makes its databases, then the wizard waits for the user.
             Start();
@@ -61,11 +64,16 @@ namespace DalviVio.Tests
                 "\"PLANE ALTITUDE\":433,\"PLANE ALT ABOVE GROUND\":0,\"SURFACE RELATIVE GROUND SPEED\":0,\"AMBIENT TEMPERATURE\":15,\"SEA LEVEL PRESSURE\":1013}");
             Start();
             WaitFor(() => Get("/api/pad") != null, "pad server");
+            ImportAnswer = Get("/api/navdata/import");
+            WaitFor(() => Get("/api/navdata/ready").Contains("\"ready\":\"true\""), "navdata import");
         }
+
+        /// <summary>What /api/navdata/import answered when the fixture imported the test scenery.</summary>
+        public string ImportAnswer { get; }
 
         public void Start()
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "DalviVio.exe") { WorkingDirectory = ProgramFolder, UseShellExecute = false };
+            ProcessStartInfo info = new ProcessStartInfo(Path.Combine(ProgramFolder, "DalviVio"), "DalviVio.exe") { WorkingDirectory = ProgramFolder, UseShellExecute = false };
             info.EnvironmentVariables["HOME"] = Home;
             info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
             info.EnvironmentVariables["MONO_IOMAP"] = "all";

@@ -207,7 +207,7 @@ namespace DalviVio.Class
             for (int i = 0; i < fileNames.Length; i++)
             {
                 string fileName = fileNames[i];
-                string title = System.Text.RegularExpressions.Regex.Replace(fileName.Split('\\').Last(), "\\.pdf", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                string title = System.Text.RegularExpressions.Regex.Replace(fileName.Split('\\', '/').Last(), "\\.pdf", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 if (path != null)
                 {
                     title = path + "\\" + title;

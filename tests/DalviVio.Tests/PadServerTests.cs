@@ -1,5 +1,6 @@
 using System;
 using System.Data.SQLite;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -258,6 +259,28 @@ namespace DalviVio.Tests
             Assert.Equal("image/png", program.Send("/documents//documents/charts/ksea/ksea_001.png").Content.Headers.ContentType.MediaType);
             program.Get("/api/document/delete?path=" + WebUtility.UrlEncode("/documents/charts"));
             Assert.False(Directory.Exists(Path.Combine(program.ProgramFolder, "MSFSPad", "documents", "charts")));
+        }
+
+        [Fact]
+        public void ASecondInstanceIsRefused()
+        {
+            Process second = Process.Start(new ProcessStartInfo(Path.Combine(program.ProgramFolder, "DalviVio"), "DalviVio.exe") { WorkingDirectory = program.ProgramFolder, UseShellExecute = false });
+            Process.Start("xdotool", "search --sync --limit 1 --name \"Already running\" windowfocus --sync").WaitForExit(30000);
+            Process.Start("xdotool", "key Return").WaitForExit();
+            Assert.True(second.WaitForExit(20000));
+            Assert.False(program.Process.HasExited);
+        }
+
+        [Fact]
+        public void RemovingTheSimulatorFileDisconnectsUntilItIsBack()
+        {
+            long start = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            string sim = File.ReadAllText(program.SimulatorFile);
+            File.Delete(program.SimulatorFile);
+            ProgramFixture.WaitFor(() => json("/api/logs/get?start=" + start).Any(l => (string)l["Message"] == "Simconnect Disconnected"), "disconnection");
+            File.WriteAllText(program.SimulatorFile, sim);
+            ProgramFixture.WaitFor(() => json("/api/logs/get?start=" + start).Any(l => (string)l["Message"] == "Connected to Simconnect"), "new connection");
+            Assert.False(program.Process.HasExited);
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace DalviVio.Tests
     /// own (the simulator's UserCfg.opt, community and scenery folders, a Pilot2ATC transcript),
     /// and talks to its pad server on 127.0.0.1:18086.
     /// </summary>
-    public sealed class ProgramFixture : IDisposable
+    public class ProgramFixture : IDisposable
     {
         public string Folder { get; } = Path.Combine(Path.GetTempPath(), "dalvivio-" + Guid.NewGuid().ToString("N"));
         public string Home => Path.Combine(Folder, "home");
@@ -25,7 +25,14 @@ namespace DalviVio.Tests
 
         private readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
-        public ProgramFixture()
+        public ProgramFixture() : this("")
+        {
+        }
+
+        /// <summary>
+        /// extraSettings: SQL run on the settings database before the program's second start.
+        /// </summary>
+        protected ProgramFixture(string extraSettings)
         {
             string built = AppDomain.CurrentDomain.BaseDirectory;
             foreach (string file in Directory.GetFiles(built, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".sqlite") || f.EndsWith("bushtrips.sqlite")))
@@ -55,7 +62,7 @@ namespace DalviVio.Tests
             using (SQLiteConnection conn = Settings())
             {
                 exec(conn, "UPDATE settings SET fpl_folder=@fpl, community_folder=@community, navdata=1, auto_start_server=1, minimized=1; " +
-                    "INSERT INTO p2atc_settings VALUES(1, @transcript, 1, 1, 0)",
+                    "INSERT INTO p2atc_settings VALUES(1, @transcript, 1, 1, 0); " + extraSettings,
                     new SQLiteParameter("@fpl", Path.Combine(Home, "fpl")), new SQLiteParameter("@community", Path.Combine(Packages, "Community")),
                     new SQLiteParameter("@transcript", Transcript));
             }

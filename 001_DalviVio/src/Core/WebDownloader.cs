@@ -74,7 +74,11 @@ namespace DalviVio.Core
                     pageNumber++;
                     Image image = Image.FromStream(new MemoryStream(item));
                     string prefixName = Regex.Replace(fileName, ".*[\\\\/]([^\\\\/]+)$", "$1");
-                    image.Save(outputFolder + "\\" + prefixName + "_" + pageNumber.ToString("D3") + ".png");
+                    // Saved through a file stream, so that the path goes through the framework's file API.
+                    using (FileStream file = File.Create(outputFolder + "\\" + prefixName + "_" + pageNumber.ToString("D3") + ".png"))
+                    {
+                        image.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+                    }
                     if (_appController != null)
                     {
                         _appController.SetDownloadState(60 + (int)Math.Round((pageNumber) * 40 / (double)list.Count));

@@ -127,11 +127,15 @@ namespace DalviVio
 
         private static TextBox folderBox(Control parent, int y, EventHandler pick)
         {
-            TextBox t = new TextBox { Location = new Point(20, y), Size = new Size(430, 22), ReadOnly = true };
-            PictureBox p = new PictureBox { Image = Properties.Resources.folder, Location = new Point(460, y), Size = new Size(24, 24), SizeMode = PictureBoxSizeMode.Zoom, Cursor = Cursors.Hand };
-            p.Click += pick;
+            TextBox t = new TextBox { Location = new Point(20, y), Size = new Size(380, 22), ReadOnly = true };
+            Button b = ViewDialogue.FlatButton("Browse", new Point(410, y - 2), Blue);
+            b.Size = new Size(80, 26);
+            b.ForeColor = Color.Black;
+            b.Image = Properties.Resources.folder;
+            b.ImageAlign = ContentAlignment.MiddleLeft;
+            b.Click += pick;
             parent.Controls.Add(t);
-            parent.Controls.Add(p);
+            parent.Controls.Add(b);
             return t;
         }
 

@@ -253,12 +253,12 @@ namespace DalviVio.Tests
         [Fact]
         public void DocumentPagesAreServedAndDeleteRemovesTheFolder()
         {
-            string folder = Path.Combine(program.ProgramFolder, "MSFSPad", "documents", "charts", "ksea");
+            string folder = Path.Combine(program.ProgramFolder, "MSFSPad", "documents", "served", "kbfi");
             Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(program.ProgramFolder, "MSFSPad", "demo", "chart", "chart.png"), Path.Combine(folder, "ksea_001.png"));
-            Assert.Equal("image/png", program.Send("/documents//documents/charts/ksea/ksea_001.png").Content.Headers.ContentType.MediaType);
-            program.Get("/api/document/delete?path=" + WebUtility.UrlEncode("/documents/charts"));
-            Assert.False(Directory.Exists(Path.Combine(program.ProgramFolder, "MSFSPad", "documents", "charts")));
+            File.Copy(Path.Combine(program.ProgramFolder, "MSFSPad", "demo", "chart", "chart.png"), Path.Combine(folder, "kbfi_001.png"));
+            Assert.Equal("image/png", program.Send("/documents//documents/served/kbfi/kbfi_001.png").Content.Headers.ContentType.MediaType);
+            program.Get("/api/document/delete?path=" + WebUtility.UrlEncode("/documents/served"));
+            Assert.False(Directory.Exists(Path.Combine(program.ProgramFolder, "MSFSPad", "documents", "served")));
         }
 
         [Fact]

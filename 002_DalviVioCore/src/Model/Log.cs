@@ -33,7 +33,7 @@ namespace DalviVio.Core.Model
         }
 
         /// <summary>
-        /// The logs added after the given timestamp, for the client that asks.
+        /// The logs added after the given timestamp; every client is shown the same logs.
         /// </summary>
         public static List<Log> GetLogs(long since, EClient client)
         {

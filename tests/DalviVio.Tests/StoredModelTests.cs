@@ -26,7 +26,7 @@ namespace DalviVio.Tests
         public void SettingsSaveLoadAndReset()
         {
             Assert.True(Settings.Initialized());
-            Settings settings = new Settings { };
+            Settings settings = new Settings();
             settings.FplFolder = "/tmp/fpl's";
             settings.TimeZone = -5;
             settings.ExitWithMsfs = true;

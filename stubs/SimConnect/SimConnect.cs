@@ -106,7 +106,7 @@ namespace Microsoft.FlightSimulator.SimConnect
         /// </summary>
         public void RequestDataOnSimObjectType(Enum RequestID, Enum DefineID, uint dwRadiusMeters, SIMCONNECT_SIMOBJECT_TYPE type)
         {
-            Request(new SIMCONNECT_RECV_SIMOBJECT_DATA_BYTYPE(), RequestID, DefineID, SIMCONNECT_OBJECT_ID_USER);
+            Request(new SIMCONNECT_RECV_SIMOBJECT_DATA_BYTYPE(), RequestID, DefineID);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace Microsoft.FlightSimulator.SimConnect
         /// </summary>
         public void RequestDataOnSimObject(Enum RequestID, Enum DefineID, uint ObjectID, SIMCONNECT_PERIOD Period, SIMCONNECT_DATA_REQUEST_FLAG Flags, uint origin, uint interval, uint limit)
         {
-            Request(new SIMCONNECT_RECV_SIMOBJECT_DATA(), RequestID, DefineID, ObjectID);
+            Request(new SIMCONNECT_RECV_SIMOBJECT_DATA(), RequestID, DefineID);
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace Microsoft.FlightSimulator.SimConnect
             }
         }
 
-        private void Request(SIMCONNECT_RECV_SIMOBJECT_DATA reply, Enum RequestID, Enum DefineID, uint ObjectID)
+        private void Request(SIMCONNECT_RECV_SIMOBJECT_DATA reply, Enum RequestID, Enum DefineID)
         {
             SIMCONNECT_RECV failure;
             lock (sync)
@@ -183,8 +183,6 @@ namespace Microsoft.FlightSimulator.SimConnect
                 if (sim != null)
                 {
                     reply.dwRequestID = Id(RequestID);
-                    reply.dwObjectID = ObjectID;
-                    reply.dwDefineID = Id(DefineID);
                     reply.dwData = BuildData(sim, DefineID);
                 }
             }

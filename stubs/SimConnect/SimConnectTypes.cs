@@ -41,7 +41,6 @@ namespace Microsoft.FlightSimulator.SimConnect
     /// </summary>
     public enum SIMCONNECT_DATA_REQUEST_FLAG
     {
-        DEFAULT = 0
     }
 
     /// <summary>
@@ -72,7 +71,8 @@ namespace Microsoft.FlightSimulator.SimConnect
     }
 
     /// <summary>
-    /// Reply reporting a failed call. The stand-in never sends it.
+    /// Reply reporting a failed call. The stand-in sends it when simulator.json can't be read or
+    /// is not a JSON object.
     /// </summary>
     public class SIMCONNECT_RECV_EXCEPTION : SIMCONNECT_RECV
     {
@@ -84,8 +84,6 @@ namespace Microsoft.FlightSimulator.SimConnect
     public class SIMCONNECT_RECV_SIMOBJECT_DATA : SIMCONNECT_RECV
     {
         public uint dwRequestID;
-        public uint dwObjectID;
-        public uint dwDefineID;
         /// <summary>
         /// The registered struct as the only item, or the raw values when no struct is registered.
         /// </summary>

@@ -291,7 +291,25 @@ namespace DalviVio.Tests
             program.Get("/api/apikey/save?bing=abc%20");
             Assert.Equal("abc", (string)json("/api/apikey/get?provider=bing")["bing"]);
             Assert.Equal("{}", program.Get("/api/apikey/get?provider=other"));
-            Assert.NotNull(json("/api/clipboard/get")["ClipboardContent"]);
+        }
+
+        [Fact]
+        public void TheClipboardsTextIsReturned()
+        {
+            const string metar = "LSZH 141650Z 25012KT";
+            using (Process xclip = Process.Start(new ProcessStartInfo("xclip", "-quiet -selection clipboard -i") { UseShellExecute = false, RedirectStandardInput = true }))
+            {
+                xclip.StandardInput.Write(metar);
+                xclip.StandardInput.Close();
+                try
+                {
+                    ProgramFixture.WaitFor(() => (string)json("/api/clipboard/get")["ClipboardContent"] == metar, "the clipboard's text in /api/clipboard/get", 15);
+                }
+                finally
+                {
+                    xclip.Kill();
+                }
+            }
         }
     }
 }

@@ -1,3 +1,5 @@
+using DalviVio.Core.Class.Model;
+
 namespace DalviVio.Core.Model
 {
     /// <summary>
@@ -12,20 +14,11 @@ namespace DalviVio.Core.Model
         public string Checksum { get; set; }
 
         /// <summary>
-        /// Compares major, minor and build, as CoreVersion and PadVersion do.
+        /// Compares major, minor and build, through PadVersion's comparison.
         /// </summary>
         public bool IsNewerThan(string installedVersion)
         {
-            string[] installed = installedVersion.Split('.');
-            string[] latest = Number.Split('.');
-            for (int i = 0; i < 3; i++)
-            {
-                if (int.Parse(latest[i]) != int.Parse(installed[i]))
-                {
-                    return int.Parse(latest[i]) > int.Parse(installed[i]);
-                }
-            }
-            return false;
+            return new PadVersion { Version = Number }.IsNewer(installedVersion);
         }
     }
 }

@@ -11,14 +11,7 @@ namespace DalviVio
     {
         public ViewDialogue(string title, string text, string yesText, bool showNo, string noText)
         {
-            Label titleLabel = new Label
-            {
-                AutoSize = true,
-                Font = new Font("Arial", 12f, FontStyle.Bold | FontStyle.Underline, GraphicsUnit.Point, 0),
-                ForeColor = Color.White,
-                Location = new Point(12, 10),
-                Text = title
-            };
+            Label titleLabel = TitleLabel(title);
             Label textLabel = new Label
             {
                 Font = new Font("Arial", 9.75f, FontStyle.Regular, GraphicsUnit.Point, 0),
@@ -40,6 +33,21 @@ namespace DalviVio
             FormBorderStyle = FormBorderStyle.None;
             StartPosition = FormStartPosition.CenterScreen;
             Text = title;
+        }
+
+        /// <summary>
+        /// The underlined title at the top left of the program's dialogues.
+        /// </summary>
+        internal static Label TitleLabel(string text)
+        {
+            return new Label
+            {
+                AutoSize = true,
+                Font = new Font("Arial", 12f, FontStyle.Bold | FontStyle.Underline, GraphicsUnit.Point, 0),
+                ForeColor = Color.White,
+                Location = new Point(12, 10),
+                Text = text
+            };
         }
 
         internal static Button FlatButton(string text, Point location, Color color)

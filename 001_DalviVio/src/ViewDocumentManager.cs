@@ -20,14 +20,7 @@ namespace DalviVio
 
         public ViewDocumentManager()
         {
-            Label titleLabel = new Label
-            {
-                AutoSize = true,
-                Font = new Font("Arial", 12f, FontStyle.Bold | FontStyle.Underline, GraphicsUnit.Point, 0),
-                ForeColor = Color.White,
-                Location = new Point(12, 10),
-                Text = "Documents"
-            };
+            Label titleLabel = ViewDialogue.TitleLabel("Documents");
             documentsTree = new TreeView
             {
                 BackColor = Color.FromArgb(30, 30, 30),

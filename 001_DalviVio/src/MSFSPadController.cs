@@ -531,15 +531,15 @@ namespace DalviVio
                 string[] val = param.Split('=');
                 if (val[0] == "latitude" && Regex.IsMatch(val[1], @"\d+(\.\d+)?"))
                 {
-                    lat = Double.Parse(val[1]);
+                    lat = Double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
                 if (val[0] == "longitude" && Regex.IsMatch(val[1], @"\d+(\.\d+)?"))
                 {
-                    lon = Double.Parse(val[1]);
+                    lon = Double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
                 if (val[0] == "altitude" && Regex.IsMatch(val[1], @"\d+"))
                 {
-                    alt = Double.Parse(val[1]);
+                    alt = Double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
                 if (val[0] == "agl" && val[1] == "1")
                 {
@@ -547,7 +547,7 @@ namespace DalviVio
                 }
                 if (val[0] == "heading" && Regex.IsMatch(val[1], @"\d+"))
                 {
-                    heading = Double.Parse(val[1]);
+                    heading = Double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
             }
             if (lat != null && lon != null && alt != null)
@@ -1696,7 +1696,7 @@ namespace DalviVio
                         toReturn += "{\"name\":\"/documents/" + path + "/" + d.Split('\\', '/').Last() + "\"},";
                     }
                 }
-                if (dir.Length > 0)
+                if (toReturn.EndsWith(","))
                 {
                     toReturn = toReturn.Remove(toReturn.Length - 1, 1);
                 }
@@ -1716,7 +1716,7 @@ namespace DalviVio
                         toReturn += "{\"name\":\"/demo/chart/" + d.Split('\\', '/').Last() + "\"},";
                     }
                 }
-                if (dir.Length > 0)
+                if (toReturn.EndsWith(","))
                 {
                     toReturn = toReturn.Remove(toReturn.Length - 1, 1);
                 }
@@ -2387,15 +2387,14 @@ namespace DalviVio
                 {
                     string result = "";
 
-                    WebClient c = new WebClient();
                     string fileName = Program.GetDirectory() + "\\" + guid;
+                    using (WebClient c = new WebClient())
                     using (var stream = new MemoryStream(c.UploadFile("https://dalvivio.example/sharing/index.php?mail=" + Reg.ReadValue("email"), "POST", fileName)))
                     using (var reader = new StreamReader(stream))
                     {
                         result = reader.ReadToEnd();
                     }
                     Console.WriteLine(result);
-                    c.Dispose();
 
                     if (File.Exists(Program.GetDirectory() + "\\" + guid))
                     {

@@ -81,24 +81,33 @@ namespace DalviVio
 		{
 			double num = double.Parse(e.BytesReceived.ToString());
 			double num2 = double.Parse(e.TotalBytesToReceive.ToString());
-			ProgressState = (int)Math.Round(num / num2 * 100.0);
+			// A server that sends no length gives -1 as the total: the bar then stays where it is.
+			if (num2 > 0)
+			{
+				ProgressState = (int)Math.Round(num / num2 * 100.0);
+			}
 		}
 
 		private void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
 		{
 			bool flag = false;
-			using (MD5 md = MD5.Create())
+			((WebClient)sender).Dispose();
+			// A failed download leaves no whole file to check: it ends as a corrupted one.
+			if (e.Error == null)
 			{
-				using (FileStream fileStream = File.OpenRead(product.Product + "_temp.zip"))
+				using (MD5 md = MD5.Create())
 				{
-					if (BitConverter.ToString(md.ComputeHash(fileStream)).Replace("-", "").ToLowerInvariant() == product.Checksum)
+					using (FileStream fileStream = File.OpenRead(product.Product + "_temp.zip"))
 					{
-						flag = true;
-					}
-					else
-					{
-						updateStepLabel("The downloaded file is corrupted, retry later");
-						enableContinueButton();
+						if (BitConverter.ToString(md.ComputeHash(fileStream)).Replace("-", "").ToLowerInvariant() == product.Checksum)
+						{
+							flag = true;
+						}
+						else
+						{
+							updateStepLabel("The downloaded file is corrupted, retry later");
+							enableContinueButton();
+						}
 					}
 				}
 			}
@@ -157,11 +166,15 @@ namespace DalviVio
 
 		private void installNavdata()
 		{
-			if (Directory.Exists(CoreProgram.GetDirectory() + "\\Navdatareader") && Directory.Exists(CoreProgram.GetDirectory() + "\\updates\\Navdatareader"))
+			if (Directory.Exists(CoreProgram.GetDirectory() + "\\updates\\Navdatareader"))
 			{
 				try
 				{
-					Directory.Delete(CoreProgram.GetDirectory() + "\\Navdatareader", true);
+					// The first install finds no reader folder to replace.
+					if (Directory.Exists(CoreProgram.GetDirectory() + "\\Navdatareader"))
+					{
+						Directory.Delete(CoreProgram.GetDirectory() + "\\Navdatareader", true);
+					}
 					copyDirectory(CoreProgram.GetDirectory() + "\\updates\\Navdatareader", CoreProgram.GetDirectory() + "\\Navdatareader", true);
 					updateStepLabel("Done.");
 				}
@@ -171,7 +184,10 @@ namespace DalviVio
 				}
 				updated = true;
 				enableContinueButton();
+				return;
 			}
+			updateStepLabel("Missing Navdatareader folder, try again later.");
+			enableContinueButton();
 		}
 
 		private void installPoi()
@@ -231,19 +247,36 @@ namespace DalviVio
 				}
 				updated = true;
 				enableContinueButton();
+				return;
 			}
+			updateStepLabel("Missing bushtrips.sqlite file, try again later.");
+			enableContinueButton();
 		}
 
 		private void installCommunity()
 		{
+			// The folder dialog needs the form's own thread, not the download's.
+			if (Msfs.CommunityFolderPath == "" && InvokeRequired)
+			{
+				Invoke(new MethodInvoker(delegate()
+				{
+					installCommunity();
+				}));
+				return;
+			}
 			if (Msfs.CommunityFolderPath == "")
 			{
 				FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog();
 				folderBrowserDialog.Description = "Please select your MSFS community folder";
 				while (folderBrowserDialog.ShowDialog() != DialogResult.OK)
 				{
-					var viewDialogue = new ViewDialogue("Community Folder", "You must select your community folder!", "OK", false, "Cancel");
-					viewDialogue.ShowDialog();
+					var viewDialogue = new ViewDialogue("Community Folder", "You must select your community folder!", "OK", true, "Cancel");
+					if (viewDialogue.ShowDialog() != DialogResult.Yes)
+					{
+						updateStepLabel("No community folder selected, try again later.");
+						enableContinueButton();
+						return;
+					}
 				}
 				Msfs.CommunityFolderPath = folderBrowserDialog.SelectedPath;
 				new Settings
@@ -314,6 +347,8 @@ namespace DalviVio
 				Process.Start(CoreProgram.GetDirectory() + "\\updates\\dalvivio-core-" + product.Number + ".exe");
 				Environment.Exit(Environment.ExitCode);
 			}
+			updateStepLabel("Missing installer file, try again later.");
+			enableContinueButton();
 		}
 
 		private void extractZip(string file)

@@ -109,8 +109,9 @@ namespace DalviVio
             }
             this.step = EWizardStep.Community;
 
-            // A saved folder is reused only if it still exists on disk.
-            if (settings.CommunityFolder != "" && Directory.Exists(settings.CommunityFolder))
+            // A saved folder is reused only if it still exists on disk and the last install into
+            // it did not fail.
+            if (settings.CommunityFolder != "" && Directory.Exists(settings.CommunityFolder) && !Msfs.ErrorOccured)
             {
                 showCommunityAddonWizard();
                 return;
@@ -212,8 +213,8 @@ namespace DalviVio
             this.apiLink.Visible = false;
             this.apiClipboard.Visible = false;
             this.pictureBox2.Visible = false;
-            // Next stays disabled and grey until importCompleted re-enables it and restores the
-            // blue colour.
+            // Next stays disabled and grey until importCompleted or importFailed re-enables it and
+            // restores the blue colour.
             this.yesButton.Enabled = false;
 
             this.importButton.Visible = true;
@@ -273,7 +274,7 @@ namespace DalviVio
                     communityValidation();
                     break;
                 case EWizardStep.Navdata:
-                    // On this step Next is enabled by importCompleted.
+                    // On this step Next is enabled by importCompleted or importFailed.
                     showReadyWizard();
                     break;
                 case EWizardStep.Addon:
@@ -397,13 +398,20 @@ namespace DalviVio
 
                     
                     process.StartInfo = startInfo;
-                    // Without this the Exited handler never fires and Next stays disabled.
+                    // Without this the Exited handler never fires and the step never ends.
                     process.EnableRaisingEvents = true;
                     // Exited is raised off the UI thread once the tool ends, which is why
                     // importCompleted marshals itself.
                     process.Exited += (sender, e) =>
                     {
-                        this.importCompleted();
+                        if (process.ExitCode == 0)
+                        {
+                            this.importCompleted();
+                        }
+                        else
+                        {
+                            this.importFailed();
+                        }
                     };
                     process.OutputDataReceived += OutputHandler;
                     process.ErrorDataReceived += OutputHandler;
@@ -421,7 +429,7 @@ namespace DalviVio
             }
             catch (Exception)
             {
-                
+                this.importFailed();
             }
 
         }
@@ -463,6 +471,28 @@ namespace DalviVio
             // Persisting the flag makes the next run skip straight from the Navdata step to Ready.
             settings.NavdataImported = true;
             settings.Save();
+            yesButton.Enabled = true;
+            yesButton.BackColor = System.Drawing.Color.FromArgb(58, 185, 248);
+        }
+
+        /// <summary>
+        /// The flag is not saved: Import can be tried again, or Next goes on and the wizard asks
+        /// for the import at the next start.
+        /// </summary>
+        private void importFailed()
+        {
+            if (this.InvokeRequired)
+            {
+                Invoke(new MethodInvoker(delegate ()
+                {
+                    this.importFailed();
+                }));
+
+                return;
+            }
+
+            percentLabel.Text = "Failed";
+            importButton.Enabled = true;
             yesButton.Enabled = true;
             yesButton.BackColor = System.Drawing.Color.FromArgb(58, 185, 248);
         }

@@ -94,10 +94,9 @@ namespace DalviVio.Core
                 double bottomRightBoundLonx = Database.SafeGetDouble(reader, 19);
                 double bottomRightBoundLaty = Database.SafeGetDouble(reader, 20);
                 Helipads = Database.SafeGetInt32(reader, 21);
-                // These bounds pass longitude first into Location, the reverse of the order used
-                // for Location above.
-                TopLeftBound = new Location(topLeftBoundLonx, topLeftBoundLaty);
-                BottomRightBound = new Location(bottomRightBoundLonx, bottomRightBoundLaty);
+                // Latitude first, as for Location above.
+                TopLeftBound = new Location(topLeftBoundLaty, topLeftBoundLonx);
+                BottomRightBound = new Location(bottomRightBoundLaty, bottomRightBoundLonx);
             }
         }
         /// <summary>
@@ -196,19 +195,21 @@ namespace DalviVio.Core
         public static Airport GetAirport(string icao)
         {
             Airport airport;
-            System.Data.SQLite.SQLiteDataReader reader = Database.GetNavdataReader("SELECT airport.airport_id, ident, airport.name, city, has_avgas, has_jetfuel, tower_frequency, " +
+            using (System.Data.SQLite.SQLiteDataReader reader = Database.GetNavdataReader("SELECT airport.airport_id, ident, airport.name, city, has_avgas, has_jetfuel, tower_frequency, " +
                                                                                         $"atis_frequency, awos_frequency, asos_frequency, unicom_frequency, is_closed, is_military, " +
                                                                                         $"altitude, mag_var, lonx, laty, left_lonx, top_laty, right_lonx, bottom_laty, num_helipad " +
-                                                                                        $"FROM airport WHERE ident='{icao.ToUpper().Replace("'", "''")}'");
-            // Returns null when no airport has this ident; the ident is uppercased first, so
-            // lookups ignore case.
-            if (!reader.HasRows)
+                                                                                        $"FROM airport WHERE ident='{icao.ToUpper().Replace("'", "''")}'"))
             {
-                return null;
-            }
+                // Returns null when no airport has this ident; the ident is uppercased first, so
+                // lookups ignore case.
+                if (!reader.HasRows)
+                {
+                    return null;
+                }
 
-            reader.Read();
-            airport = new Airport(reader);
+                reader.Read();
+                airport = new Airport(reader);
+            }
             airport.LoadRunways();
             airport.LoadIls();
             airport.LoadComs();
@@ -285,11 +286,12 @@ namespace DalviVio.Core
                           "JOIN com ON airport.airport_id=com.airport_id " + search;
             }
 
-            System.Data.SQLite.SQLiteDataReader reader = Database.GetNavdataReader(queary);
-
-            while (reader.Read())
+            using (System.Data.SQLite.SQLiteDataReader reader = Database.GetNavdataReader(queary))
             {
-                airports.Add(new Airport(reader));
+                while (reader.Read())
+                {
+                    airports.Add(new Airport(reader));
+                }
             }
 
             return airports;

@@ -18,11 +18,13 @@ namespace DalviVio.Core
         public static List<Com> LoadComs(int id)
         {
             List<Com> list = new List<Com>();
-            SQLiteDataReader reader = Database.GetNavdataReader($"SELECT type, frequency " +
-                                                                $"FROM com WHERE airport_id={id}");
-            while (reader.Read())
+            using (SQLiteDataReader reader = Database.GetNavdataReader($"SELECT type, frequency " +
+                                                                       $"FROM com WHERE airport_id={id}"))
             {
-                list.Add(new Com(reader));
+                while (reader.Read())
+                {
+                    list.Add(new Com(reader));
+                }
             }
             return list;
         }

@@ -923,8 +923,8 @@ pilotbookId INTEGER default 0);";
 
         /// <summary>
         /// Runs a query against the navigation database. If no connection is handed out, the method
-        /// calls itself again until one is. The connection is released in finally, so it is freed
-        /// even when the command throws.
+        /// calls itself again until one is. The connection stays taken until the reader is
+        /// disposed, on the same thread, and is released in finally when the command throws.
         /// </summary>
         public static SQLiteDataReader GetNavdataReader(string command, params SQLiteParameter[] parameters)
         {
@@ -934,9 +934,14 @@ pilotbookId INTEGER default 0);";
                 var conn = SqliteConn.GetInstance().GetConnection();
                 if (conn != null)
                 {
-                    SQLiteCommand cmd = new SQLiteCommand(command, conn);
-                    cmd.Parameters.AddRange(parameters);
-                    reader = cmd.ExecuteReader();
+                    // Disposing the command waits for its reader: the connection is freed when the
+                    // reader is disposed.
+                    using (SQLiteCommand cmd = new SQLiteCommand(command, conn))
+                    {
+                        cmd.Parameters.AddRange(parameters);
+                        reader = cmd.ExecuteReader();
+                        cmd.Disposed += (sender, e) => SqliteConn.GetInstance().ReleaseConn();
+                    }
                 }
                 else
                 {
@@ -945,7 +950,10 @@ pilotbookId INTEGER default 0);";
             }
             finally
             {
-                SqliteConn.GetInstance().ReleaseConn();
+                if (reader == null)
+                {
+                    SqliteConn.GetInstance().ReleaseConn();
+                }
             }
 
             return reader;
@@ -998,9 +1006,14 @@ pilotbookId INTEGER default 0);";
                 var conn = SqliteConn.GetInstance().GetConnection("SETTINGS");
                 if (conn != null)
                 {
-                    SQLiteCommand cmd = new SQLiteCommand(command, conn);
-                    cmd.Parameters.AddRange(parameters);
-                    reader = cmd.ExecuteReader();
+                    // Disposing the command waits for its reader: the connection is freed when the
+                    // reader is disposed.
+                    using (SQLiteCommand cmd = new SQLiteCommand(command, conn))
+                    {
+                        cmd.Parameters.AddRange(parameters);
+                        reader = cmd.ExecuteReader();
+                        cmd.Disposed += (sender, e) => SqliteConn.GetInstance().ReleaseConn("SETTINGS");
+                    }
                 }
                 else
                 {
@@ -1009,7 +1022,10 @@ pilotbookId INTEGER default 0);";
             }
             finally
             {
-                SqliteConn.GetInstance().ReleaseConn("SETTINGS");
+                if (reader == null)
+                {
+                    SqliteConn.GetInstance().ReleaseConn("SETTINGS");
+                }
             }
 
             return reader;
@@ -1060,8 +1076,13 @@ pilotbookId INTEGER default 0);";
                 var conn = SqliteConn.GetInstance().GetConnection("POIS");
                 if (conn != null)
                 {
-                    SQLiteCommand cmd = new SQLiteCommand(command, conn);
-                    reader = cmd.ExecuteReader();
+                    // Disposing the command waits for its reader: the connection is freed when the
+                    // reader is disposed.
+                    using (SQLiteCommand cmd = new SQLiteCommand(command, conn))
+                    {
+                        reader = cmd.ExecuteReader();
+                        cmd.Disposed += (sender, e) => SqliteConn.GetInstance().ReleaseConn("POIS");
+                    }
                 }
                 else
                 {
@@ -1070,7 +1091,10 @@ pilotbookId INTEGER default 0);";
             }
             finally
             {
-                SqliteConn.GetInstance().ReleaseConn("POIS");
+                if (reader == null)
+                {
+                    SqliteConn.GetInstance().ReleaseConn("POIS");
+                }
             }
 
             return reader;

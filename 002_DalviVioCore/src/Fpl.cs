@@ -31,15 +31,17 @@ namespace DalviVio.Core
                     // Clearing the resolver stops the parser from fetching external entities or
                     // DTDs named in the file.
                     xmldoc.XmlResolver = null;
-                    FileStream fs = new FileStream(path + "\\" + fileName, FileMode.Open, FileAccess.Read);
-                    try
+                    using (FileStream fs = new FileStream(path + "\\" + fileName, FileMode.Open, FileAccess.Read))
                     {
-                        xmldoc.Load(fs);
-                        load(xmldoc);
-                    }
-                    catch (XmlException)
-                    {
-                        Error = true;
+                        try
+                        {
+                            xmldoc.Load(fs);
+                            load(xmldoc);
+                        }
+                        catch (XmlException)
+                        {
+                            Error = true;
+                        }
                     }
                 }
             }

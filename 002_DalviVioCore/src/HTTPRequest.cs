@@ -69,8 +69,8 @@ namespace DalviVio.Core
 
 						myMatch = Regex.Match(s, @"^([^:]+):\s*(.+)$" );
 						if(myMatch.Success) {
-							// A repeated header name throws, because Add rejects duplicate keys.
-							Headers.Add(myMatch.Groups[1].ToString(), myMatch.Groups[2].ToString());
+							// A repeated header name keeps its last value.
+							Headers[myMatch.Groups[1].ToString()] = myMatch.Groups[2].ToString();
 						}
 					}
 
@@ -93,7 +93,7 @@ namespace DalviVio.Core
 			string str = "";
 
 			string path = Path;
-			if(Querystring != null) {
+			if(!string.IsNullOrEmpty(Querystring)) {
 				path = path + "?" + Querystring;
 			}
 			str = str + Method + " " + path + " HTTP/1.1\r\n";

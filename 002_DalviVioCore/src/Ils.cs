@@ -35,11 +35,13 @@ namespace DalviVio.Core
         public static List<Ils> LoadIls(string ident)
         {
             List<Ils> list = new List<Ils>();
-            SQLiteDataReader reader = Database.GetNavdataReader("SELECT ils_id, ident, name, frequency, range, mag_var, has_backcourse, gs_pitch, loc_runway_name, loc_heading " +
-                                                                       "FROM ils WHERE loc_airport_ident = '" + ident?.Replace("'", "''") + "'");
-            while (reader.Read())
+            using (SQLiteDataReader reader = Database.GetNavdataReader("SELECT ils_id, ident, name, frequency, range, mag_var, has_backcourse, gs_pitch, loc_runway_name, loc_heading " +
+                                                                              "FROM ils WHERE loc_airport_ident = '" + ident?.Replace("'", "''") + "'"))
             {
-                list.Add(new Ils(reader));
+                while (reader.Read())
+                {
+                    list.Add(new Ils(reader));
+                }
             }
             return list;
         }

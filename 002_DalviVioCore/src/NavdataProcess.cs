@@ -56,12 +56,15 @@ namespace DalviVio.Core
 
                     process.StartInfo = processStartInfo;
                     process.EnableRaisingEvents = true;
-                    // Exited fires on any exit, including a failed run, so the flag is set
-                    // regardless of the exit code.
+                    // Exited fires on any exit, including a failed run, so the flag is set only
+                    // when the tool succeeded.
                     process.Exited += new EventHandler((object sender, EventArgs e) =>
                     {
-                        setting.NavdataImported = true;
-                        setting.Save();
+                        if (process.ExitCode == 0)
+                        {
+                            setting.NavdataImported = true;
+                            setting.Save();
+                        }
                         NavdataReady = true;
                     });
                     process.OutputDataReceived += new DataReceivedEventHandler(OutputHandler);

@@ -60,16 +60,17 @@ namespace DalviVio.Core
             string commandString = "SELECT region, ABS(lonx - " + location.Longitude.ToString(CultureInfo.InvariantCulture) + ") +ABS(laty - " + location.Latitude.ToString(CultureInfo.InvariantCulture) + ") as test  FROM ndb WHERE IDENT='" + (ident ?? "").Replace("'", "''") + "' ORDER BY test LIMIT 1";
             using (SQLiteDataReader reader = Database.GetNavdataReader(commandString))
             {
-                reader.Read();
-                region = Database.SafeGetString(reader, 0);
+                if (reader.Read())
+                {
+                    region = Database.SafeGetString(reader, 0);
+                }
             }
 
             return region;
         }
 
         /// <summary>
-        /// Filters by a lat/lon bounding box, so corners beyond range are included. The reader is
-        /// never disposed here.
+        /// Filters by a lat/lon bounding box, so corners beyond range are included.
         /// </summary>
         public static List<Ndb> GetNearNdbs(Location location, int range)
         {
@@ -77,10 +78,12 @@ namespace DalviVio.Core
             BoundingBox boundingBox = BoundingBox.GetBoundingBox(location, range);
             string whereClause = "WHERE laty >= " + boundingBox.MinPoint.Latitude.ToString(CultureInfo.InvariantCulture) + " AND laty <= " + boundingBox.MaxPoint.Latitude.ToString(CultureInfo.InvariantCulture) + " AND lonx >= " + boundingBox.MinPoint.Longitude.ToString(CultureInfo.InvariantCulture) + " AND lonx <= " + boundingBox.MaxPoint.Longitude.ToString(CultureInfo.InvariantCulture);
             string commandString = "SELECT ndb_id, ident, name, type, frequency, range, mag_var, laty, lonx FROM ndb " + whereClause;
-            SQLiteDataReader reader = Database.GetNavdataReader(commandString);
-            while (reader.Read())
+            using (SQLiteDataReader reader = Database.GetNavdataReader(commandString))
             {
-                NDBs.Add(new Ndb(reader));
+                while (reader.Read())
+                {
+                    NDBs.Add(new Ndb(reader));
+                }
             }
 
             return NDBs;

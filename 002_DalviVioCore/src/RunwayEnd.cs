@@ -31,37 +31,39 @@ namespace DalviVio.Core
             List<RunwayEnd> runways = new List<RunwayEnd>();
             // Each runway row joins both of its ends, so every runway yields two RunwayEnd
             // entries.
-            SQLiteDataReader reader = Database.GetNavdataReader(String.Format("SELECT runway_end_id, name, surface, length, width, runway_end.heading, pattern_altitude, is_pattern, runway.altitude, edge_light, center_light, left_vasi_type, left_vasi_pitch, right_vasi_type, right_vasi_pitch, ils_ident FROM runway JOIN runway_end on (runway.primary_end_id=runway_end.runway_end_id or runway.secondary_end_id=runway_end.runway_end_id) WHERE airport_id={0}", id));
-            while (reader.Read())
+            using (SQLiteDataReader reader = Database.GetNavdataReader(String.Format("SELECT runway_end_id, name, surface, length, width, runway_end.heading, pattern_altitude, is_pattern, runway.altitude, edge_light, center_light, left_vasi_type, left_vasi_pitch, right_vasi_type, right_vasi_pitch, ils_ident FROM runway JOIN runway_end on (runway.primary_end_id=runway_end.runway_end_id or runway.secondary_end_id=runway_end.runway_end_id) WHERE airport_id={0}", id)))
             {
-                RunwayEnd runwayEnd = new RunwayEnd();
-                runwayEnd.Id = Database.SafeGetInt32(reader, 0);
-                runwayEnd.Name = Database.SafeGetString(reader, 1);
-                runwayEnd.Surface = Database.SafeGetString(reader, 2);
-                runwayEnd.Length = (int)Math.Round(Database.SafeGetDouble(reader, 3));
-                runwayEnd.Width = (int)Math.Round(Database.SafeGetDouble(reader, 4));
-                runwayEnd.Heading = Database.SafeGetDouble(reader, 5);
-                runwayEnd.PatternAltitude = Database.SafeGetInt32(reader, 6);
-                runwayEnd.Pattern =Database.SafeGetString(reader, 7);
-                runwayEnd.Altitude = Database.SafeGetInt32(reader, 8);
-                // The runway is marked lit if either edge or center light is set.
-                if(Database.SafeGetString(reader, 9).Length > 0 || Database.SafeGetString(reader, 10).Length > 0)
+                while (reader.Read())
                 {
-                    runwayEnd.Lights = true;
-                }
-                else
-                {
-                    runwayEnd.Lights = false;
-                }
-                runwayEnd.LVasi = Database.SafeGetString(reader, 11);
-                runwayEnd.LVasiPitch = Database.SafeGetDouble(reader, 12);
-                runwayEnd.RVasi = Database.SafeGetString(reader, 13);
-                runwayEnd.RVasiPitch = Database.SafeGetDouble(reader, 14);
-                runwayEnd.IlsIdent = Database.SafeGetString(reader, 15);
+                    RunwayEnd runwayEnd = new RunwayEnd();
+                    runwayEnd.Id = Database.SafeGetInt32(reader, 0);
+                    runwayEnd.Name = Database.SafeGetString(reader, 1);
+                    runwayEnd.Surface = Database.SafeGetString(reader, 2);
+                    runwayEnd.Length = (int)Math.Round(Database.SafeGetDouble(reader, 3));
+                    runwayEnd.Width = (int)Math.Round(Database.SafeGetDouble(reader, 4));
+                    runwayEnd.Heading = Database.SafeGetDouble(reader, 5);
+                    runwayEnd.PatternAltitude = Database.SafeGetInt32(reader, 6);
+                    runwayEnd.Pattern =Database.SafeGetString(reader, 7);
+                    runwayEnd.Altitude = Database.SafeGetInt32(reader, 8);
+                    // The runway is marked lit if either edge or center light is set.
+                    if(Database.SafeGetString(reader, 9).Length > 0 || Database.SafeGetString(reader, 10).Length > 0)
+                    {
+                        runwayEnd.Lights = true;
+                    }
+                    else
+                    {
+                        runwayEnd.Lights = false;
+                    }
+                    runwayEnd.LVasi = Database.SafeGetString(reader, 11);
+                    runwayEnd.LVasiPitch = Database.SafeGetDouble(reader, 12);
+                    runwayEnd.RVasi = Database.SafeGetString(reader, 13);
+                    runwayEnd.RVasiPitch = Database.SafeGetDouble(reader, 14);
+                    runwayEnd.IlsIdent = Database.SafeGetString(reader, 15);
 
-                // The stored heading is magnetic; magVar converts it to true.
-                runwayEnd.Heading = Geolocation.GetTrueHeading(runwayEnd.Heading, magVar);
-                runways.Add(runwayEnd);
+                    // The stored heading is magnetic; magVar converts it to true.
+                    runwayEnd.Heading = Geolocation.GetTrueHeading(runwayEnd.Heading, magVar);
+                    runways.Add(runwayEnd);
+                }
             }            
 
             return runways;

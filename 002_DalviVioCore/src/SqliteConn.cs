@@ -200,8 +200,11 @@ namespace DalviVio.Core {
 		/// <param name="name">the name of the connection</param>
 		/// <param name="file">the database file to open</param>
 		public static void OpenConn(string name, string file) {
-			// Only the connection entry is set. A lock exists only for the four names added in
-			// Connect.
+			// The replaced connection is closed, and a new name gets its own lock.
+			instance.CloseConn(name);
+			if (!rwl.ContainsKey(name)) {
+				rwl.Add(name, new ReaderWriterLock());
+			}
 			connPool[name] = CreateConn(file);
 		}
 	}

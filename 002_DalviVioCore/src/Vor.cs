@@ -66,8 +66,10 @@ namespace DalviVio.Core
             string commandString = "SELECT region, ABS(lonx - " + location.Longitude.ToString(CultureInfo.InvariantCulture) + ") +ABS(laty - " + location.Latitude.ToString(CultureInfo.InvariantCulture) + ") as test  FROM vor WHERE IDENT='" + (ident ?? "").Replace("'", "''") + "' ORDER BY test LIMIT 1";
             using (SQLiteDataReader reader = Database.GetNavdataReader(commandString))
             {
-                reader.Read();
-                region = Database.SafeGetString(reader, 0);
+                if (reader.Read())
+                {
+                    region = Database.SafeGetString(reader, 0);
+                }
             }
 
             return region;
@@ -80,10 +82,12 @@ namespace DalviVio.Core
             BoundingBox boundingBox = BoundingBox.GetBoundingBox(location, range);
             string whereClause = "WHERE laty >= " + boundingBox.MinPoint.Latitude.ToString(CultureInfo.InvariantCulture) + " AND laty <= " + boundingBox.MaxPoint.Latitude.ToString(CultureInfo.InvariantCulture) + " AND lonx >= " + boundingBox.MinPoint.Longitude.ToString(CultureInfo.InvariantCulture) + " AND lonx <= " + boundingBox.MaxPoint.Longitude.ToString(CultureInfo.InvariantCulture);
             string commandString = "SELECT vor_id, ident, name, type, frequency, range, mag_var, laty, lonx, dme_only, dme_altitude FROM vor " + whereClause;
-            SQLiteDataReader reader = Database.GetNavdataReader(commandString);
-            while (reader.Read())
+            using (SQLiteDataReader reader = Database.GetNavdataReader(commandString))
             {
-                VORs.Add(new Vor(reader));
+                while (reader.Read())
+                {
+                    VORs.Add(new Vor(reader));
+                }
             }
 
             return VORs;

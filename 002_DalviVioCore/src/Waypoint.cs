@@ -162,10 +162,12 @@ namespace DalviVio.Core
                 icao.AppendChild(iRegion);
             }
             else {
-                // All remaining types, including Intersection and User, are written without an
-                // ICAO element.
+                // All remaining types but Intersection, User among them, are written without an ICAO
+                // element; an Intersection gets its ident and region from its description below.
                 desc = GetFplStyleDescription();
-                icao = null;
+                if (type != "Intersection") {
+                    icao = null;
+                }
             }
             // Children are appended in this order, with ICAO last when present.
             XmlElement element = doc.CreateElement("ATCWaypoint");

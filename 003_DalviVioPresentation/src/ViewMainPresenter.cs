@@ -38,14 +38,15 @@ namespace DalviVio.Presentation
         public void StartSimconnect()
         {
             // The reconnect loop never returns, so it runs on its own thread to keep the caller
-            // free; the thread is not marked as a background thread.
+            // free; as a background thread it ends with the program.
             Thread simconnectThread = new Thread(StartSimconnectThread);
+            simconnectThread.IsBackground = true;
             simconnectThread.Start();
         }
 
         private void StartSimconnectThread()
         {
-            // Calls Connect every 5000 ms for as long as the process lives; the loop has no exit
+            // Calls Connect every 5000 ms for as long as the program runs; the loop has no exit
             // condition and does not check IsConnected first.
             while (true)
             {

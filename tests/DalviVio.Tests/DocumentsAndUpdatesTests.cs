@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using DalviVio.Core;
 using DalviVio.Core.Class.Util;
@@ -133,6 +134,49 @@ namespace DalviVio.Tests
             Assert.Equal("<html>new pad</html>", File.ReadAllText(Path.Combine(pad, "index.html")));
             Assert.True(File.Exists(Path.Combine(documents, "kept", "kept_001.png")));
             Assert.True(File.Exists(Path.Combine(pad, "demo", "chart", "chart.png")));
+        }
+
+        [Fact]
+        public void AFirstNavdataUpdateInstallsTheReader()
+        {
+            string reader = Path.Combine(TestDatabase.Folder, "navdatareader");
+            Directory.Move(reader, reader + ".kept");
+            try
+            {
+                ViewUpdate view = runUpdate("Navdata", zip => zip.AddEntry("Navdatareader/navdatareader.exe", "new reader"));
+                Assert.Equal("Done.", step(view));
+                Assert.Equal("new reader", File.ReadAllText(Path.Combine(TestDatabase.Folder, "Navdatareader", "navdatareader.exe")));
+            }
+            finally
+            {
+                foreach (string installed in Directory.GetDirectories(TestDatabase.Folder, "?avdatareader"))
+                {
+                    Directory.Delete(installed, true);
+                }
+                Directory.Move(reader + ".kept", reader);
+            }
+        }
+
+        [Fact]
+        public void ACommunityUpdateWithoutAFolderCanBeCancelled()
+        {
+            string community = Msfs.CommunityFolderPath;
+            Msfs.CommunityFolderPath = "";
+            Task.Run(() =>
+            {
+                ProgramFixture.Click("Cancel", "Browse For Folder");
+                ProgramFixture.Click("Cancel", "Community Folder");
+            });
+            try
+            {
+                ViewUpdate view = runUpdate("Community", zip => zip.AddEntry("Community/" + Msfs.AddonFolder + "/layout.json", "{}"));
+                Assert.Equal("No community folder selected, try again later.", step(view));
+                Assert.Equal("", Msfs.CommunityFolderPath);
+            }
+            finally
+            {
+                Msfs.CommunityFolderPath = community;
+            }
         }
 
         [Fact]

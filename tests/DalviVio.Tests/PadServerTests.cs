@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -140,6 +142,8 @@ namespace DalviVio.Tests
             Assert.Equal("119.900", (string)ksea["TowerFrequency"]);
             Assert.Equal("121.700", (string)ksea["GroundFrequency"]);
             Assert.Equal(2, ksea["Runways"].Count());
+            Assert.Equal(47.47, (double)ksea["TopLeftBound"]["Latitude"]);
+            Assert.Equal(-122.29, (double)ksea["BottomRightBound"]["Longitude"]);
             Assert.Equal("{}", program.Get("/api/airport/info?icao=KS'A"));
             Assert.Equal("KBFI", (string)json("/api/airport/search?search=boeing")[0]["Ident"]);
             Assert.Equal(2, json("/api/airport/taxiways?icao=KSEA").Count());
@@ -158,24 +162,65 @@ namespace DalviVio.Tests
             File.WriteAllText(Path.Combine(fpl, "test.pln"), "<?xml version=\"1.0\" encoding=\"UTF-8\"?><SimBase.Document><FlightPlan.FlightPlan>" +
                 "<ATCWaypoint id=\"KSEA\"><ATCWaypointType>Airport</ATCWaypointType><WorldPosition>N47° 26' 56.40\",W122° 18' 32.40\",+000433.00</WorldPosition></ATCWaypoint>" +
                 "<ATCWaypoint id=\"SEA\"><ATCWaypointType>VOR</ATCWaypointType><WorldPosition>N47° 26' 7.44\",W122° 18' 34.92\",+000000.00</WorldPosition><ICAO><ICAORegion>K1</ICAORegion><ICAOIdent>SEA</ICAOIdent></ICAO></ATCWaypoint>" +
+                "<ATCWaypoint id=\"BLAKO\"><ATCWaypointType>Intersection</ATCWaypointType><WorldPosition>N47° 37' 24.96\",W122° 22' 19.92\",+000000.00</WorldPosition><ICAO><ICAORegion>K1</ICAORegion><ICAOIdent>BLAKO</ICAOIdent></ICAO></ATCWaypoint>" +
+                "<ATCWaypoint id=\"XYZ\"><ATCWaypointType>VOR</ATCWaypointType><WorldPosition>N47° 35' 0.00\",W122° 20' 0.00\",+000000.00</WorldPosition><ICAO><ICAORegion>K1</ICAORegion><ICAOIdent>XYZ</ICAOIdent></ICAO></ATCWaypoint>" +
                 "<ATCWaypoint id=\"KBFI\"><ATCWaypointType>Airport</ATCWaypointType><WorldPosition>N47° 31' 48.00\",W122° 18' 7.20\",+000021.00</WorldPosition></ATCWaypoint>" +
                 "</FlightPlan.FlightPlan></SimBase.Document>");
             JToken waypoints = json("/api/flightplan/file/open?path=test.pln");
-            Assert.Equal(new[] { "KSEA", "SEA : 116.800", "KBFI" }, waypoints.Select(w => (string)w["description"]));
+            // XYZ is a VOR that the navdata does not hold.
+            Assert.Equal(new[] { "KSEA", "SEA : 116.800", "BLAKO - K1", "XYZ", "KBFI" }, waypoints.Select(w => (string)w["description"]));
             Assert.Equal(47.449, (double)waypoints[0]["location"]["lat"], 3);
 
-            string segments = "[{\"Departure\":" + waypoints[0] + ",\"Arrival\":" + waypoints[1] + ",\"Distance\":1,\"Heading\":180}," +
-                "{\"Departure\":" + waypoints[1] + ",\"Arrival\":" + waypoints[2] + ",\"Distance\":6,\"Heading\":0}]";
+            string segments = "[" + string.Join(",", Enumerable.Range(0, 4).Select(i => "{\"Departure\":" + waypoints[i] + ",\"Arrival\":" + waypoints[i + 1] + ",\"Distance\":1,\"Heading\":0}")) + "]";
             program.Get("/api/flightplan/save?fp=" + WebUtility.UrlEncode(segments));
-            Assert.Equal(2, json("/api/flightplan/load").Count());
+            Assert.Equal(4, json("/api/flightplan/load").Count());
             program.Get("/api/flightplan/segment/current/set?segment=1");
             Assert.Equal(1, (int)json("/api/flightplan/segment/current/get")["current"]);
             Assert.Equal("badName", (string)json("/api/flightplan/file/save?name=..%2Fout")["status"]);
-            program.Get("/api/flightplan/file/save?name=out");
+            Assert.Equal("true", (string)json("/api/flightplan/file/save?name=out")["success"]);
             Assert.Contains("<Title>KSEA to KBFI</Title>", File.ReadAllText(Path.Combine(fpl, "out.pln")));
+            Assert.Equal(new[] { "KSEA", "SEA : 116.800", "BLAKO - K1", "XYZ", "KBFI" }, json("/api/flightplan/file/open?path=out.pln").Select(w => (string)w["description"]));
             Assert.Equal(new[] { "out.pln", "test.pln" }, json("/api/flightplan/list").Select(f => (string)f).OrderBy(f => f));
             program.Get("/api/flightplan/delete?path=out.pln");
             Assert.False(File.Exists(Path.Combine(fpl, "out.pln")));
+        }
+
+        /// <summary>
+        /// The raw text of the server's answer to a request written on a socket, up to the close
+        /// of the connection; body, when given, is sent after the first answer.
+        /// </summary>
+        private static string raw(string request, string body = null)
+        {
+            using (TcpClient client = new TcpClient("127.0.0.1", 18086))
+            {
+                client.ReceiveTimeout = 10000;
+                NetworkStream stream = client.GetStream();
+                byte[] bytes = Encoding.ASCII.GetBytes(request);
+                stream.Write(bytes, 0, bytes.Length);
+                MemoryStream answer = new MemoryStream();
+                byte[] buffer = new byte[4096];
+                int read;
+                if (body != null)
+                {
+                    read = stream.Read(buffer, 0, buffer.Length);
+                    answer.Write(buffer, 0, read);
+                    bytes = Encoding.ASCII.GetBytes(body);
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+                while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    answer.Write(buffer, 0, read);
+                }
+                return Encoding.ASCII.GetString(answer.ToArray());
+            }
+        }
+
+        [Fact]
+        public void ARepeatedHeaderOrAnExpectedContinueGetsItsAnswer()
+        {
+            Assert.StartsWith("HTTP/1.1 200 OK\r\n", raw("GET /api/pad HTTP/1.1\r\nHost: 127.0.0.1\r\nAccept: text/html\r\nAccept: */*\r\n\r\n"));
+            string answer = raw("POST /api/pad HTTP/1.1\r\nHost: 127.0.0.1\r\nExpect: 100-continue\r\nContent-Length: 2\r\n\r\n", "{}");
+            Assert.StartsWith("HTTP/1.1 100 Continue\r\n\r\nHTTP/1.1 404 Not Found\r\n", answer);
         }
 
         [Fact]

@@ -24,16 +24,19 @@ namespace DalviVio.Tests
         public Process Process { get; private set; }
 
         private readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        private readonly string language;
 
         public ProgramFixture() : this("")
         {
         }
 
         /// <summary>
-        /// extraSettings: SQL run on the settings database before the program's second start.
+        /// extraSettings: SQL run on the settings database before the program's second start;
+        /// language: the LANG the program runs under, when given.
         /// </summary>
-        protected ProgramFixture(string extraSettings)
+        protected ProgramFixture(string extraSettings, string language = null)
         {
+            this.language = language;
             string built = AppDomain.CurrentDomain.BaseDirectory;
             foreach (string file in Directory.GetFiles(built, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".sqlite") || f.EndsWith("bushtrips.sqlite")))
             {
@@ -84,6 +87,10 @@ namespace DalviVio.Tests
             info.EnvironmentVariables["HOME"] = Home;
             info.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Home, ".config");
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (language != null)
+            {
+                info.EnvironmentVariables["LANG"] = language;
+            }
             Process = Process.Start(info);
         }
 
@@ -162,6 +169,26 @@ namespace DalviVio.Tests
             {
                 cmd.Parameters.AddRange(parameters);
                 cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Clicks, on the test display, the first window named button once a window named after
+        /// shows; waits at most 30 s for each.
+        /// </summary>
+        public static void Click(string button, string after)
+        {
+            foreach (string arguments in new[] { "search --sync --onlyvisible --limit 1 --name \"^" + after + "$\"",
+                "search --sync --onlyvisible --limit 1 --name \"^" + button + "$\" mousemove --window %1 5 5 click 1" })
+            {
+                using (Process xdotool = Process.Start("xdotool", arguments))
+                {
+                    if (!xdotool.WaitForExit(30000))
+                    {
+                        xdotool.Kill();
+                        return;
+                    }
+                }
             }
         }
 

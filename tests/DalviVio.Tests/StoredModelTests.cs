@@ -1,7 +1,10 @@
 using System;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using DalviVio.Core;
 using DalviVio.Core.Class.Model;
 using DalviVio.Core.Class.Util;
@@ -81,24 +84,68 @@ namespace DalviVio.Tests
             Assert.EndsWith(":30", PilotLog.GetTotalFlightTime());
         }
 
-        [Fact]
-        public void AShortFlightCompletesItsLegWithoutAPilotBookEntry()
+        /// <summary>
+        /// A hop from KSEA to KBFI; the takeoff is put back by the seconds given before landing.
+        /// </summary>
+        private static void hop(Leg leg, int seconds)
         {
-            int flights = PilotLog.GetTotalFlightNumber();
-            new Leg(0) { Guid = Guid.NewGuid(), BushtripId = 1, Departure = "KSEA", Arrival = "KBFI", Name = "Leg 1", FileName = "leg1-" + Guid.NewGuid() + ".pln" }.create();
-            Leg leg = Leg.GetBushTripLegs(1).Last();
             Aircraft aircraft = new Aircraft { Location = new Location(47.449, -122.309), OnGround = false, AltitudeAbvGround = 500 };
             FlightController controller = new FlightController();
             Weather weather = new Weather();
             controller.Evaluate(aircraft, leg, weather);
             Assert.Equal(EStatus.Flight, aircraft.Status);
             Assert.Equal("KSEA", aircraft.AirportIcao);
+            PilotLog log = (PilotLog)typeof(FlightController).GetField("log", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
+            log.Takeoff = log.Takeoff.AddSeconds(-seconds);
             aircraft.Location = new Location(47.53, -122.302);
             aircraft.OnGround = true;
             controller.Evaluate(aircraft, leg, weather);
             Assert.Equal(EStatus.Ground, aircraft.Status);
-            Assert.True(new Leg(leg.Id).Completed);
+        }
+
+        [Fact]
+        public void OnlyAFlightThatEntersThePilotBookCompletesItsLeg()
+        {
+            int flights = PilotLog.GetTotalFlightNumber();
+            new Leg(0) { Guid = Guid.NewGuid(), BushtripId = 1, Departure = "KSEA", Arrival = "KBFI", Name = "Leg 1", FileName = "leg1-" + Guid.NewGuid() + ".pln" }.create();
+            Leg leg = Leg.GetBushTripLegs(1).Last();
+            hop(leg, 0);
+            Assert.False(new Leg(leg.Id).Completed);
             Assert.Equal(flights, PilotLog.GetTotalFlightNumber());
+            hop(leg, 60);
+            Assert.True(new Leg(leg.Id).Completed);
+            Assert.Equal(PilotLog.GetAllPilotLogs().First().Id, new Leg(leg.Id).PilotBookId);
+        }
+
+        [Fact]
+        public void AReaderHoldsItsConnectionUntilDisposedAndANewNameGetsOne()
+        {
+            Task write;
+            using (SQLiteDataReader reader = Database.GetDalviVioReader("SELECT speed FROM settings"))
+            {
+                write = Task.Run(() => Database.DalviVioWrite("UPDATE settings SET speed=speed"));
+                Assert.False(write.Wait(500));
+                Assert.True(reader.Read());
+            }
+            Assert.True(write.Wait(10000));
+
+            SqliteConn.OpenConn("EXTRA", "\\extra.sqlite");
+            Assert.NotNull(SqliteConn.GetInstance().GetConnection("EXTRA"));
+            SqliteConn.GetInstance().ReleaseConn("EXTRA");
+        }
+
+        [Fact]
+        public void AFlightPlanFileIsLetGoOnceRead()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "hop.pln"), "<?xml version=\"1.0\" encoding=\"UTF-8\"?><SimBase.Document><FlightPlan.FlightPlan>" +
+                "<ATCWaypoint id=\"KSEA\"><ATCWaypointType>Airport</ATCWaypointType><WorldPosition>N47° 26' 56.40\",W122° 18' 32.40\",+000433.00</WorldPosition></ATCWaypoint>" +
+                "</FlightPlan.FlightPlan></SimBase.Document>");
+            Assert.Equal("KSEA", new Fpl("hop.pln", folder).ConvertToFpl().Single().description);
+            using (File.Open(Path.Combine(folder, "hop.pln"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
         }
 
         [Fact]

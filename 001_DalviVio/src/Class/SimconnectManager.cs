@@ -36,6 +36,10 @@ namespace DalviVio.Class
         /// waypoints are built relative to it.
         /// </summary>
         private DalviVio.Core.Location waypointLocation = new Core.Location(0, 0);
+        /// <summary>
+        /// Last known position of the truck, filled one coordinate per reply.
+        /// </summary>
+        private DalviVio.Core.Location truckLocation = new Core.Location(0, 0);
 
         /// <summary>
         /// ID that define the data set.
@@ -289,12 +293,11 @@ namespace DalviVio.Class
         /// <param name="data">Requested data.</param>
         void SimConnect_OnRecvSimobjectData(SimConnect sender, SIMCONNECT_RECV_SIMOBJECT_DATA objData)
         {
-            Core.Location loc = new Core.Location(0, 0);
+            Core.Location loc = truckLocation;
 
             var data = objData;
             // Each reply carries only one coordinate, either latitude (request 10000) or longitude
-            // (request 10001). loc is new on every call, so the controller receives a location
-            // whose other coordinate is 0.
+            // (request 10001). loc keeps the other one from the last reply.
             if (data.dwRequestID == Convert.ToUInt16(DATA_REQUEST_ID.REQUEST_1))
             {
                 double lat = (double)data.dwData[0];
@@ -361,8 +364,8 @@ namespace DalviVio.Class
                 WaterID = evt.dwObjectID;
             }
 
-            // Both truck kinds share tracking and route setup. Only the first leg's speed and the
-            // second waypoint's offset differ.
+            // Both truck kinds share tracking and route setup. Only the speeds and the second
+            // waypoint's offset differ.
             if ((eventId == firefightertruckID) || (eventId == firefightertruckfloatID))
             {
                 TruckID = evt.dwObjectID;
@@ -412,7 +415,6 @@ namespace DalviVio.Class
                 }
 
                 waypoints[1].Altitude = 3000;
-                waypoints[1].ktsSpeed = 130;
                 waypoints[1].percentThrottle = 100; ;
 
                 // SetDataOnSimObject takes the waypoint array as an object array, so each struct

@@ -37,9 +37,10 @@ namespace DalviVio.Core
             if (listener == null)
                 listener = new TcpListener(IPAddress.Any, port);
 
+            // Set before the thread starts, so that its loop finds it set.
+            ServerRunning = true;
             TcpServerThread = new Thread(Listen);
             TcpServerThread.Start();
-            ServerRunning = true;
         }
         /// <summary>
         /// Method stopping the server
@@ -48,6 +49,8 @@ namespace DalviVio.Core
         {
             ServerRunning = false;
             listener?.Stop();
+            // The listen thread lets go of its listener before a new Start makes another.
+            TcpServerThread?.Join();
         }
         /// <summary>
         /// Main loop of listening thread
@@ -82,10 +85,10 @@ namespace DalviVio.Core
             }
             catch(SocketException ex)
             {
+                ServerRunning = false;
+                _appController.ChangeServerStatus(false);
                 if(ex.ErrorCode == 10048)
                 {
-                    ServerRunning = false;
-                    _appController.ChangeServerStatus(false);
                     _appController.PortInUse();
                 }
             }
@@ -112,7 +115,7 @@ namespace DalviVio.Core
 
                     if(r.Headers.ContainsKey("Expect") && r.Headers["Expect"] == "100-continue")
                     {
-                        requestBody = enc.GetBytes("HTTP/1.1 100 Continue");
+                        requestBody = enc.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
                         stream.Write(requestBody, 0, requestBody.Length);
 
                         request = BufferToString(stream);
@@ -131,7 +134,7 @@ namespace DalviVio.Core
             }
             catch (Exception)
             {
-                //Do Nothing
+                ((TcpClient)c).Close();
             }
         }
         /// <summary>

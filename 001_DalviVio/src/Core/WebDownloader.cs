@@ -37,6 +37,10 @@ namespace DalviVio.Core
                 Downloading = false;
                 return false;
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
 
@@ -72,9 +76,10 @@ namespace DalviVio.Core
                 foreach (byte[] item in list)
                 {
                     pageNumber++;
-                    Image image = Image.FromStream(new MemoryStream(item));
                     string prefixName = Regex.Replace(fileName, ".*[\\\\/]([^\\\\/]+)$", "$1");
                     // Saved through a file stream, so that the path goes through the framework's file API.
+                    using (MemoryStream page = new MemoryStream(item))
+                    using (Image image = Image.FromStream(page))
                     using (FileStream file = File.Create(outputFolder + "\\" + prefixName + "_" + pageNumber.ToString("D3") + ".png"))
                     {
                         image.Save(file, System.Drawing.Imaging.ImageFormat.Png);

@@ -16,8 +16,10 @@ namespace DalviVio.CustomControls
         {
             if (!this.Enabled)
             {
-                SolidBrush brush = new SolidBrush(this.color);
-                e.Graphics.DrawString(this.Text, this.Font, brush, 0, 0);
+                using (SolidBrush brush = new SolidBrush(this.color))
+                {
+                    e.Graphics.DrawString(this.Text, this.Font, brush, 0, 0);
+                }
             }
             else
             {

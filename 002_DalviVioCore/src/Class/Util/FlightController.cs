@@ -70,10 +70,9 @@ namespace DalviVio.Core.Class.Util
                         // the next flight records its own maximum.
                         aircraft.AltitudeMax = -8000;
                         DalviVio.Core.Model.Log.AddLog(new DalviVio.Core.Model.Log(string.Format("Landed at {0}. Speed: {1}Kts, VS: {2}FPM", ExecutedAirport, Math.Round(this.log.Speed), Math.Round(this.log.Smoothness)), ELogType.DalviVio));
-                        // A leg is completed only when both the departure and the arrival match;
-                        // Id is read after Save, so an unsaved short flight links its leg to
-                        // whatever Id the log holds.
-                        if (currentLeg != null && currentLeg.Departure == this.log.Departure && currentLeg.Arrival == this.log.Arrival)
+                        // A leg is completed only by a saved log (Id is set by Save) whose
+                        // departure and arrival both match.
+                        if (currentLeg != null && this.log.Id != 0 && currentLeg.Departure == this.log.Departure && currentLeg.Arrival == this.log.Arrival)
                         {
                             currentLeg.Completed = true;
                             currentLeg.PilotBookId = this.log.Id;

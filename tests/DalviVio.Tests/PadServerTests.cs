@@ -310,8 +310,7 @@ namespace DalviVio.Tests
         public void ASecondInstanceIsRefused()
         {
             Process second = Process.Start(new ProcessStartInfo(Path.Combine(program.ProgramFolder, "DalviVio"), "DalviVio.exe") { WorkingDirectory = program.ProgramFolder, UseShellExecute = false });
-            Process.Start("xdotool", "search --sync --limit 1 --name \"Already running\" windowfocus --sync").WaitForExit(30000);
-            Process.Start("xdotool", "key Return").WaitForExit();
+            ProgramFixture.Click("OK", "Already running");
             Assert.True(second.WaitForExit(20000));
             Assert.False(program.Process.HasExited);
         }

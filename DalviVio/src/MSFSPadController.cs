@@ -2528,7 +2528,7 @@ namespace DalviVio
         /// <returns></returns>
         public byte[] getAllFlightLog()
         {
-            return enc.GetBytes(JsonConvert.SerializeObject(PilotLog.GetAllPilotLog()));
+            return enc.GetBytes(JsonConvert.SerializeObject(PilotLog.GetAllPilotLogsWithTracks()));
         }
 
         /// <summary>

@@ -508,8 +508,8 @@ pilotbookId INTEGER default 0);";
             {
                 var tablesQuery = @"ALTER TABLE settings ADD auto_start_server INTEGER DEFAULT(0)";
                 Database.DalviVioWrite(tablesQuery);
-                var starQuery = @"ALTER TABLE settings ADD close_action INTEGER DEFAULT(0)";
-                Database.DalviVioWrite(starQuery);
+                var closeActionQuery = @"ALTER TABLE settings ADD close_action INTEGER DEFAULT(0)";
+                Database.DalviVioWrite(closeActionQuery);
 
                 Database.DalviVioWrite(@"PRAGMA user_version=7");
                 version++;
@@ -974,9 +974,6 @@ pilotbookId INTEGER default 0);";
                     {
                         cmd.CommandText = command;
                         cmd.ExecuteNonQuery();
-                        // The using block already disposes cmd, so this explicit call is a second
-                        // disposal.
-                        cmd.Dispose();
                     }
                 }
                 else
@@ -1047,7 +1044,6 @@ pilotbookId INTEGER default 0);";
                         cmd.CommandText = command;
                         cmd.Parameters.AddRange(parameters);
                         cmd.ExecuteNonQuery();
-                        cmd.Dispose();
                     }
                 }
                 else
@@ -1111,7 +1107,6 @@ pilotbookId INTEGER default 0);";
                     {
                         cmd.CommandText = command;
                         cmd.ExecuteNonQuery();
-                        cmd.Dispose();
                     }
                 }
                 else
@@ -1144,7 +1139,6 @@ pilotbookId INTEGER default 0);";
                     {
                         cmd.CommandText = command;
                         cmd.ExecuteNonQuery();
-                        cmd.Dispose();
                     }
                 }
                 else
@@ -1229,8 +1223,7 @@ pilotbookId INTEGER default 0);";
             // least 14 digits, or Substring throws.
             if (!reader.IsDBNull(index)) {
                 string str = reader.GetInt64(index).ToString();
-                DateTime date = new DateTime(int.Parse(str.Substring(0, 4)), int.Parse(str.Substring(4, 2)), int.Parse(str.Substring(6, 2)), int.Parse(str.Substring(8, 2)), int.Parse(str.Substring(10, 2)), int.Parse(str.Substring(12, 2)));
-                return date;
+                return new DateTime(int.Parse(str.Substring(0, 4)), int.Parse(str.Substring(4, 2)), int.Parse(str.Substring(6, 2)), int.Parse(str.Substring(8, 2)), int.Parse(str.Substring(10, 2)), int.Parse(str.Substring(12, 2)));
             }else return new DateTime();
         }
 
@@ -1252,7 +1245,7 @@ pilotbookId INTEGER default 0);";
             // The year term uses a long literal because 2023 * 10^10 overflows an int. The other
             // terms stay within int range, since the largest, 12 * 10^8, is still below
             // int.MaxValue.
-            return (((((((date.Year * 10000000000L) + (date.Month * 100000000)) + (date.Day * 1000000)) + (date.Hour * 10000)) + (date.Minute * 100)) + date.Second));
+            return date.Year * 10000000000L + date.Month * 100000000 + date.Day * 1000000 + date.Hour * 10000 + date.Minute * 100 + date.Second;
         }
         #endregion
     }

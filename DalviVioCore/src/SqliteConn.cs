@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.SQLite;
 using System.Threading;
 using DalviVio.Core.Class.Util;
@@ -92,9 +93,8 @@ namespace DalviVio.Core {
 		public void CloseConn() {
 			foreach (KeyValuePair<string, SQLiteConnection> kvp in connPool) {
 				SQLiteConnection conn = kvp.Value;
-				string name = kvp.Key;
-				// A State of 0 means closed. Null entries from failed opens are skipped.
-				if ((conn != null) && (conn.State != 0)) {
+				// Null entries from failed opens are skipped.
+				if ((conn != null) && (conn.State != ConnectionState.Closed)) {
 					try {
 						conn.Close();
 						conn.Dispose();
@@ -117,9 +117,8 @@ namespace DalviVio.Core {
 			foreach (KeyValuePair<string, SQLiteConnection> kvp in connPool) {
 				if (kvp.Key == name) {
 					SQLiteConnection conn = kvp.Value;
-					string nm = kvp.Key;
 					try {
-						if ((conn != null) && (conn.State != 0)) {
+						if ((conn != null) && (conn.State != ConnectionState.Closed)) {
 							try {
 								conn.Close();
 								conn.Dispose();

@@ -40,11 +40,6 @@ namespace DalviVio.Core.Class.Model
             {
                 return true;
             }
-            // These lines have no effect on the result.
-            int num2 = int.Parse(lastVersion[2]);
-           
-            installedVersion.Build.ToString();
-
             return false;
         }
     }

@@ -36,9 +36,6 @@ namespace DalviVio.Core.Class.Model
             {
                 return true;
             }
-            // These lines do not affect the result.
-            int num2 = int.Parse(lastVersion[2]);
-            int.Parse(localVersion[2]);
             return false;
         }
     }

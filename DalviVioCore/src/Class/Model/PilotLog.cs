@@ -150,7 +150,7 @@ namespace DalviVio.Core.Class.Model
         /// <summary>
         /// Every entry with its track.
         /// </summary>
-        public static List<PilotLog> GetAllPilotLog()
+        public static List<PilotLog> GetAllPilotLogsWithTracks()
         {
             List<PilotLog> logs = GetAllPilotLogs();
             logs.ForEach(l => l.loadTrack());

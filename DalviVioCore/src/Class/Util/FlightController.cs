@@ -21,18 +21,18 @@ namespace DalviVio.Core.Class.Util
                 // a takeoff.
                 if (!aircraft.OnGround && aircraft.AltitudeAbvGround > 20)
                 {
-                    var (ExecutedAirport, value) = Airport.GetNearestAirport(aircraft.Location);
+                    var (nearestIcao, distance) = Airport.GetNearestAirport(aircraft.Location);
                     // An empty ICAO means no airport was found; the distance must also be under 3
                     // for the airport to count.
-                    if (ExecutedAirport != "" && value < 3)
+                    if (nearestIcao != "" && distance < 3)
                     {
-                        aircraft.AirportIcao = ExecutedAirport;
+                        aircraft.AirportIcao = nearestIcao;
                         // A new log is started only here, so the Flight branch depends on this
                         // having run first.
-                        this.log = new PilotLog(aircraft.Model, ExecutedAirport);
+                        this.log = new PilotLog(aircraft.Model, nearestIcao);
                         aircraft.Status = EStatus.Flight;
                         this.log.Takeoff = DateTime.Now;
-                        DalviVio.Core.Model.Log.AddLog(new DalviVio.Core.Model.Log("Take off from " + ExecutedAirport, ELogType.DalviVio));
+                        DalviVio.Core.Model.Log.AddLog(new DalviVio.Core.Model.Log("Take off from " + nearestIcao, ELogType.DalviVio));
                         this.log.AddWaypoint(aircraft.Location, aircraft.Altitude);
                         this.lastWaypointDate = DateTime.Now;
                         return;
@@ -46,14 +46,14 @@ namespace DalviVio.Core.Class.Util
                 if (aircraft.OnGround)
                 {
                     aircraft.Status = EStatus.Ground;
-                    var (ExecutedAirport, value) = Airport.GetNearestAirport(aircraft.Location);
-                    if (ExecutedAirport != "" && value < 3)
+                    var (nearestIcao, distance) = Airport.GetNearestAirport(aircraft.Location);
+                    if (nearestIcao != "" && distance < 3)
                     {
                         this.log.Landing = DateTime.Now;
                         this.log.Smoothness = aircraft.Smoothness;
                         this.log.Speed = aircraft.AirSpeed;
                         this.log.AltMax = (int)Math.Round(aircraft.AltitudeMax);
-                        this.log.Arrival = ExecutedAirport;
+                        this.log.Arrival = nearestIcao;
                         this.log.Heading = (int)Math.Round(aircraft.Heading);
                         this.log.Windspeed = (int)Math.Round(weather.WindVelocity);
                         this.log.Winddir = (int)Math.Round(weather.WindDirection);
@@ -69,7 +69,7 @@ namespace DalviVio.Core.Class.Util
                         // Resets the peak-altitude tracker to a value below any real altitude so
                         // the next flight records its own maximum.
                         aircraft.AltitudeMax = -8000;
-                        DalviVio.Core.Model.Log.AddLog(new DalviVio.Core.Model.Log(string.Format("Landed at {0}. Speed: {1}Kts, VS: {2}FPM", ExecutedAirport, Math.Round(this.log.Speed), Math.Round(this.log.Smoothness)), ELogType.DalviVio));
+                        DalviVio.Core.Model.Log.AddLog(new DalviVio.Core.Model.Log(string.Format("Landed at {0}. Speed: {1}Kts, VS: {2}FPM", nearestIcao, Math.Round(this.log.Speed), Math.Round(this.log.Smoothness)), ELogType.DalviVio));
                         // A leg is completed only by a saved log (Id is set by Save) whose
                         // departure and arrival both match.
                         if (currentLeg != null && this.log.Id != 0 && currentLeg.Departure == this.log.Departure && currentLeg.Arrival == this.log.Arrival)

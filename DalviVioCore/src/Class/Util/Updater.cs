@@ -102,7 +102,7 @@ namespace DalviVio.Core.Class.Util
 
             foreach (KeyValuePair<string, string> kvp in products)
             {
-                var productVersion = updateRequired(kvp.Key, kvp.Value);
+                var productVersion = getNewerVersion(kvp.Key, kvp.Value);
                 if (productVersion != null)
                 {
                     product_update.Add(productVersion);
@@ -116,20 +116,19 @@ namespace DalviVio.Core.Class.Util
         /// The manifest is expected to be a JSON array; only its first element is compared. An
         /// empty array throws, and the catch turns that into null.
         /// </summary>
-        private ProductVersion updateRequired(string link, string version)
+        private ProductVersion getNewerVersion(string link, string version)
         {
-            List<ProductVersion> productVersion = new List<ProductVersion>();
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(link);
 
             try
             {
                 using (var response = req.GetResponse())
-                using (var stream = new StreamReader(response.GetResponseStream()))
+                using (var reader = new StreamReader(response.GetResponseStream()))
                 {
-                    productVersion = JsonConvert.DeserializeObject<List<ProductVersion>>(stream.ReadToEnd());
-                    if (productVersion[0].IsNewerThan(version))
+                    List<ProductVersion> versions = JsonConvert.DeserializeObject<List<ProductVersion>>(reader.ReadToEnd());
+                    if (versions[0].IsNewerThan(version))
                     {
-                        return productVersion[0];
+                        return versions[0];
                     }
                 }
             }
@@ -172,11 +171,11 @@ namespace DalviVio.Core.Class.Util
 
         private string getCommunityVersion()
         {
-            if(CommunityFolderPath != "" && File.Exists(CommunityFolderPath + "\\ingamepanels-dalvivio-ng\\version"))
+            if(CommunityFolderPath != "" && File.Exists(CommunityFolderPath + "\\" + AddonFolder + "\\version"))
             {
                 try
                 {
-                    string[] lines = System.IO.File.ReadAllLines(CommunityFolderPath + "\\ingamepanels-dalvivio-ng\\version");
+                    string[] lines = System.IO.File.ReadAllLines(CommunityFolderPath + "\\" + AddonFolder + "\\version");
                     var m = Regex.Match(lines[0], @"^\d+\.\d+\.\d+\.\d+$");
                     if (m.Success)
                     {

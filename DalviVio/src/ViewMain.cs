@@ -16,8 +16,6 @@ namespace DalviVio
     /// </summary>
     public class ViewMain : Form, IViewMain
     {
-        private const int WM_USER_SIMCONNECT = 0x0402;
-
         private static readonly Color Blue = Color.FromArgb(58, 185, 248);
         private static readonly Font TextFont = new Font("Arial", 9.75f, FontStyle.Regular, GraphicsUnit.Point, 0);
 
@@ -52,7 +50,7 @@ namespace DalviVio
                 Controls.Add(tabs[i]);
                 Controls.Add(tabs[i].ContentPanel);
             }
-            tabs[0].SelectedTab = true;
+            tabs[0].IsSelected = true;
 
             simconnectTimer.Tick += (sender, e) => simconnect?.Request();
             FormClosed += (sender, e) => ShutdownDalviVio();
@@ -277,7 +275,7 @@ namespace DalviVio
         {
             foreach (TabPanel t in tabs)
             {
-                t.SelectedTab = false;
+                t.IsSelected = false;
             }
         }
 
@@ -352,7 +350,7 @@ namespace DalviVio
 
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg == WM_USER_SIMCONNECT && simconnect != null)
+            if (m.Msg == SimconnectManager.WM_USER_SIMCONNECT && simconnect != null)
             {
                 simconnect.ReceiveMessage();
             }

@@ -19,10 +19,10 @@ namespace DalviVio
 {
 	public class ViewUpdate : Form
 	{
-		public ViewUpdate(ProductVersion p)
+		public ViewUpdate(ProductVersion productVersion)
 		{
 			InitializeComponent();
-			switch (p.Product)
+			switch (productVersion.Product)
 			{
 				case "Core":
 					titleLabel.Text = "DalviVio Core Update";
@@ -49,7 +49,7 @@ namespace DalviVio
 					descriptionLabel.Text = "A new version of the Navdata extractor is available, DalviVio will update it now.";
 					break;
 			}
-			product = p;
+			product = productVersion;
 		}
 
 		public int ProgressState
@@ -79,29 +79,29 @@ namespace DalviVio
 
 		private void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
 		{
-			double num = double.Parse(e.BytesReceived.ToString());
-			double num2 = double.Parse(e.TotalBytesToReceive.ToString());
+			double received = e.BytesReceived;
+			double total = e.TotalBytesToReceive;
 			// A server that sends no length gives -1 as the total: the bar then stays where it is.
-			if (num2 > 0)
+			if (total > 0)
 			{
-				ProgressState = (int)Math.Round(num / num2 * 100.0);
+				ProgressState = (int)Math.Round(received / total * 100.0);
 			}
 		}
 
 		private void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
 		{
-			bool flag = false;
+			bool checksumMatches = false;
 			((WebClient)sender).Dispose();
 			// A failed download leaves no whole file to check: it ends as a corrupted one.
 			if (e.Error == null)
 			{
-				using (MD5 md = MD5.Create())
+				using (MD5 md5 = MD5.Create())
 				{
 					using (FileStream fileStream = File.OpenRead(product.Product + "_temp.zip"))
 					{
-						if (BitConverter.ToString(md.ComputeHash(fileStream)).Replace("-", "").ToLowerInvariant() == product.Checksum)
+						if (BitConverter.ToString(md5.ComputeHash(fileStream)).Replace("-", "").ToLowerInvariant() == product.Checksum)
 						{
-							flag = true;
+							checksumMatches = true;
 						}
 						else
 						{
@@ -111,7 +111,7 @@ namespace DalviVio
 					}
 				}
 			}
-			if (flag)
+			if (checksumMatches)
 			{
 				updateStepLabel("Extracting...");
 				extractZip(product.Product + "_temp.zip");
@@ -431,10 +431,10 @@ namespace DalviVio
 			}
 			if (recursive)
 			{
-				foreach (DirectoryInfo directoryInfo2 in directories)
+				foreach (DirectoryInfo subDirectory in directories)
 				{
-					string destinationDir2 = Path.Combine(destinationDir, directoryInfo2.Name);
-					copyDirectory(directoryInfo2.FullName, destinationDir2, true);
+					string subDestinationDir = Path.Combine(destinationDir, subDirectory.Name);
+					copyDirectory(subDirectory.FullName, subDestinationDir, true);
 				}
 			}
 		}

@@ -22,13 +22,13 @@ namespace DalviVio
             this.wizardTextbox = new System.Windows.Forms.TextBox();
             this.yesButton = new System.Windows.Forms.Button();
             this.apiLink = new System.Windows.Forms.LinkLabel();
-            this.pictureBox2 = new System.Windows.Forms.PictureBox();
+            this.folderPictureBox = new System.Windows.Forms.PictureBox();
             this.apiClipboard = new System.Windows.Forms.PictureBox();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.progressBar1 = new System.Windows.Forms.ProgressBar();
             this.percentLabel = new System.Windows.Forms.Label();
             this.importButton = new System.Windows.Forms.Button();
-            ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.folderPictureBox)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.apiClipboard)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
             this.SuspendLayout();
@@ -101,19 +101,19 @@ namespace DalviVio
             this.apiLink.Text = "API Key Tutorial";
             this.apiLink.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             this.apiLink.VisitedLinkColor = System.Drawing.Color.FromArgb(0, 100, 200);
-            this.apiLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
+            this.apiLink.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.apiLink_LinkClicked);
             // 
-            // pictureBox2
+            // folderPictureBox
             // 
-            this.pictureBox2.Image = global::DalviVio.Properties.Resources.folder1;
-            this.pictureBox2.Location = new System.Drawing.Point(565, 290);
-            this.pictureBox2.Name = "pictureBox2";
-            this.pictureBox2.Size = new System.Drawing.Size(21, 20);
-            this.pictureBox2.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
-            this.pictureBox2.TabIndex = 19;
-            this.pictureBox2.TabStop = false;
-            this.pictureBox2.Visible = false;
-            this.pictureBox2.Click += new System.EventHandler(this.pictureBox2_Click_1);
+            this.folderPictureBox.Image = global::DalviVio.Properties.Resources.folder1;
+            this.folderPictureBox.Location = new System.Drawing.Point(565, 290);
+            this.folderPictureBox.Name = "folderPictureBox";
+            this.folderPictureBox.Size = new System.Drawing.Size(21, 20);
+            this.folderPictureBox.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
+            this.folderPictureBox.TabIndex = 19;
+            this.folderPictureBox.TabStop = false;
+            this.folderPictureBox.Visible = false;
+            this.folderPictureBox.Click += new System.EventHandler(this.folderPictureBox_Click);
             // 
             // apiClipboard
             // 
@@ -124,7 +124,7 @@ namespace DalviVio
             this.apiClipboard.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
             this.apiClipboard.TabIndex = 5;
             this.apiClipboard.TabStop = false;
-            this.apiClipboard.Click += new System.EventHandler(this.pictureBox2_Click);
+            this.apiClipboard.Click += new System.EventHandler(this.apiClipboard_Click);
             // 
             // pictureBox1
             // 
@@ -184,7 +184,7 @@ namespace DalviVio
             this.Controls.Add(this.importButton);
             this.Controls.Add(this.percentLabel);
             this.Controls.Add(this.progressBar1);
-            this.Controls.Add(this.pictureBox2);
+            this.Controls.Add(this.folderPictureBox);
             this.Controls.Add(this.apiLink);
             this.Controls.Add(this.yesButton);
             this.Controls.Add(this.apiClipboard);
@@ -199,7 +199,7 @@ namespace DalviVio
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "ViewWizard";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ViewWizard_FormClosing);
-            ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.folderPictureBox)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.apiClipboard)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.ResumeLayout(false);
@@ -215,7 +215,7 @@ namespace DalviVio
         private System.Windows.Forms.PictureBox apiClipboard;
         private System.Windows.Forms.Button yesButton;
         private System.Windows.Forms.LinkLabel apiLink;
-        private System.Windows.Forms.PictureBox pictureBox2;
+        private System.Windows.Forms.PictureBox folderPictureBox;
         private System.Windows.Forms.ProgressBar progressBar1;
         private System.Windows.Forms.Label percentLabel;
         private System.Windows.Forms.Button importButton;

@@ -90,7 +90,7 @@ namespace DalviVio
 
             this.apiLink.Visible = false;
             this.apiClipboard.Visible = false;
-            this.pictureBox2.Visible = true;
+            this.folderPictureBox.Visible = true;
             this.wizardTextbox.Visible = true;
         }
 
@@ -137,7 +137,7 @@ namespace DalviVio
 
             this.apiLink.Visible = false;
             this.apiClipboard.Visible = false;
-            this.pictureBox2.Visible = true;
+            this.folderPictureBox.Visible = true;
             this.wizardTextbox.Visible = true;
         }
 
@@ -155,7 +155,7 @@ namespace DalviVio
 
             this.apiLink.Visible = false;
             this.apiClipboard.Visible = false;
-            this.pictureBox2.Visible = false;
+            this.folderPictureBox.Visible = false;
             // Next stays disabled until the install thread calls EnableNextButton.
             this.yesButton.Enabled = false;
 
@@ -212,7 +212,7 @@ namespace DalviVio
             this.descriptionLabel.Text = "DalviVio will now import Airports and navaids from MSFS. This operation can take several minutes. \rIf you experience any issue with importation ensure that your current windows user have full permissions on DalviVio installation folder.";
             this.apiLink.Visible = false;
             this.apiClipboard.Visible = false;
-            this.pictureBox2.Visible = false;
+            this.folderPictureBox.Visible = false;
             // Next stays disabled and grey until importCompleted or importFailed re-enables it and
             // restores the blue colour.
             this.yesButton.Enabled = false;
@@ -238,7 +238,7 @@ namespace DalviVio
             this.descriptionLabel.Text = "DalviVio is now configured and ready! We wish you many great flights!";
             this.apiLink.Visible = false;
             this.apiClipboard.Visible = false;
-            this.pictureBox2.Visible = false;
+            this.folderPictureBox.Visible = false;
             this.yesButton.Enabled = true;
 
             this.importButton.Visible = false;
@@ -248,14 +248,14 @@ namespace DalviVio
             this.yesButton.Text = "Ok";
         }
 
-        private void pictureBox2_Click(object sender, EventArgs e)
+        private void apiClipboard_Click(object sender, EventArgs e)
         {
             ClipboardAsync clip = new ClipboardAsync();
             clip.GetText();
             this.wizardTextbox.Text = clip.ClipboardContent;
         }
 
-        private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void apiLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             Process.Start("https://tutorials.example/get-your-api-keys-ready/");
         }
@@ -339,7 +339,7 @@ namespace DalviVio
             }
         }
 
-        private void pictureBox2_Click_1(object sender, EventArgs e)
+        private void folderPictureBox_Click(object sender, EventArgs e)
         {
             FolderBrowserDialog folderDlg = new FolderBrowserDialog();
 
@@ -516,14 +516,14 @@ namespace DalviVio
             }
         }
 
-        private void SetPercent(string v)
+        private void SetPercent(string text)
         {
             // Called from worker threads, so it marshals to the UI thread first.
             if (this.InvokeRequired)
             {
                 Invoke(new MethodInvoker(delegate ()
                 {
-                    this.SetPercent(v);
+                    this.SetPercent(text);
                 }));
 
                 return;
@@ -533,11 +533,11 @@ namespace DalviVio
             // "100%" is drawn as 99% so the bar only fills once the work is really finished. For
             // example, the addon install shows 99% here, then EnableNextButton sets 100 and
             // "Complete".
-            if(v == "100%")
+            if(text == "100%")
             {
                 percent = 99;
                 label = "99%";
-            }else if(v == "Completed")
+            }else if(text == "Completed")
             {
                 percent = 100;
                 label = "Completed";
@@ -547,8 +547,8 @@ namespace DalviVio
                 // Any other value must be a whole number followed by "%" and within the bar's
                 // default range of 0 to 100. Otherwise int.Parse or the ProgressBar setter throws
                 // on the UI thread.
-                percent = int.Parse(v.Replace("%",""));
-                label = v;
+                percent = int.Parse(text.Replace("%",""));
+                label = text;
             }
             percentLabel.Text = label;
             progressBar1.Value = percent;

@@ -15,7 +15,7 @@ namespace DalviVio.Presentation
         #region Aircraft
         Aircraft Aircraft { get; }
 
-        void ChangeServerStatus(bool v);
+        void ChangeServerStatus(bool running);
 
         bool IsSimconnectConnected();
 
@@ -45,7 +45,7 @@ namespace DalviVio.Presentation
 
         #endregion
 
-        void SetDownloadState(int v);
+        void SetDownloadState(int percent);
         void ToggleServer();
         void SimconnectConnected();
         void SimconnectUpdate(SimconnectData scData);

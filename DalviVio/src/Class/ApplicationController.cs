@@ -124,13 +124,13 @@ namespace DalviVio.Class
             }
         }
 
-        public void ChangeServerStatus(bool v)
+        public void ChangeServerStatus(bool running)
         {
-            _view.ServerStatusChanged(v);
+            _view.ServerStatusChanged(running);
         }
-        public void SetDownloadState(int v)
+        public void SetDownloadState(int percent)
         {
-            _uploadView.DownloadState = v;
+            _uploadView.DownloadState = percent;
         }
 
         public void ConnectToSimconnect()

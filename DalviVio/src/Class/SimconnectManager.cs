@@ -17,7 +17,7 @@ namespace DalviVio.Class
         /// Window message id handed to SimConnect. The form's message loop must pass this same id
         /// on to ReceiveMessage, or no SimConnect callback ever runs.
         /// </summary>
-        private const int WM_USER_SIMCONNECT = 0x0402;
+        internal const int WM_USER_SIMCONNECT = 0x0402;
 
         /// <summary>
         /// Every spawned-object id starts as the user aircraft id and is only replaced when
@@ -222,7 +222,7 @@ namespace DalviVio.Class
                 // through ReceiveMessage, and that only runs once the timer starts in Init.
                 mySimConnect.OnRecvSimobjectDataBytype += new Microsoft.FlightSimulator.SimConnect.SimConnect.RecvSimobjectDataBytypeEventHandler(simconnect_OnRecvSimobjectDataBytype);
                 mySimConnect.OnRecvSimobjectData += new SimConnect.RecvSimobjectDataEventHandler(SimConnect_OnRecvSimobjectData);
-                mySimConnect.OnRecvAssignedObjectId += new SimConnect.RecvAssignedObjectIdEventHandler(SimConnect_OnRecvEvent);
+                mySimConnect.OnRecvAssignedObjectId += new SimConnect.RecvAssignedObjectIdEventHandler(SimConnect_OnRecvAssignedObjectId);
             }
             catch (COMException ex)
             {
@@ -291,84 +291,79 @@ namespace DalviVio.Class
         /// </summary>
         /// <param name="sender">Objet recepting request.</param>
         /// <param name="data">Requested data.</param>
-        void SimConnect_OnRecvSimobjectData(SimConnect sender, SIMCONNECT_RECV_SIMOBJECT_DATA objData)
+        void SimConnect_OnRecvSimobjectData(SimConnect sender, SIMCONNECT_RECV_SIMOBJECT_DATA data)
         {
-            Core.Location loc = truckLocation;
-
-            var data = objData;
             // Each reply carries only one coordinate, either latitude (request 10000) or longitude
-            // (request 10001). loc keeps the other one from the last reply.
-            if (data.dwRequestID == Convert.ToUInt16(DATA_REQUEST_ID.REQUEST_1))
+            // (request 10001). truckLocation keeps the other one from the last reply.
+            if (data.dwRequestID == (uint)DATA_REQUEST_ID.REQUEST_1)
             {
-                double lat = (double)data.dwData[0];
-                loc.Latitude = lat;
+                truckLocation.Latitude = (double)data.dwData[0];
             }
-            else if (data.dwRequestID == Convert.ToUInt16(DATA_REQUEST_ID.REQUEST_2))
+            else if (data.dwRequestID == (uint)DATA_REQUEST_ID.REQUEST_2)
             {
-                double lon = (double)data.dwData[0];
-                loc.Longitude = lon;
+                truckLocation.Longitude = (double)data.dwData[0];
             }
 
-            _appController.SimObjectUpdate(loc);
+            _appController.SimObjectUpdate(truckLocation);
         }
 
         /// <summary>
         /// Manage the event that can occured during the simulation. 
         /// </summary>
         /// <param name="sender">Objet recepting request.</param>
-        /// <param name="evt">Requested event.</param>
-        void SimConnect_OnRecvEvent(SimConnect sender, SIMCONNECT_RECV_ASSIGNED_OBJECT_ID evt)
+        /// <param name="assignedObject">The object id given to a spawn request.</param>
+        void SimConnect_OnRecvAssignedObjectId(SimConnect sender, SIMCONNECT_RECV_ASSIGNED_OBJECT_ID assignedObject)
         {
-            uint eventId = evt.dwRequestID;
+            uint requestId = assignedObject.dwRequestID;
 
             // These must be the same request ids used when the objects were spawned, since the
             // assigned-object reply is matched only by its request id.
-            int firefightertruckID = Convert.ToUInt16(EDATA_REQUEST_ID.FirefighterTruck);
-            int firefightertruckfloatID = Convert.ToUInt16(EDATA_REQUEST_ID.FirefighterTruckFloat);
-            int bannerID = Convert.ToUInt16(EDATA_REQUEST_ID.Banner);
-            int smoke1ID = Convert.ToUInt16(EDATA_REQUEST_ID.Smoke1);
-            int smoke2ID = Convert.ToUInt16(EDATA_REQUEST_ID.Smoke2);
-            int smoke3ID = Convert.ToUInt16(EDATA_REQUEST_ID.Smoke3);
-            int smoke4ID = Convert.ToUInt16(EDATA_REQUEST_ID.Smoke4);
-            int smoke5ID = Convert.ToUInt16(EDATA_REQUEST_ID.Smoke5);
-            int waterID = Convert.ToUInt16(EDATA_REQUEST_ID.Water);
+            int firefightertruckID = (int)EDATA_REQUEST_ID.FirefighterTruck;
+            int firefightertruckfloatID = (int)EDATA_REQUEST_ID.FirefighterTruckFloat;
+            int bannerID = (int)EDATA_REQUEST_ID.Banner;
+            int smoke1ID = (int)EDATA_REQUEST_ID.Smoke1;
+            int smoke2ID = (int)EDATA_REQUEST_ID.Smoke2;
+            int smoke3ID = (int)EDATA_REQUEST_ID.Smoke3;
+            int smoke4ID = (int)EDATA_REQUEST_ID.Smoke4;
+            int smoke5ID = (int)EDATA_REQUEST_ID.Smoke5;
+            int waterID = (int)EDATA_REQUEST_ID.Water;
 
             // At most one branch of this chain matches. The truck ids are handled separately below
             // because they also start tracking and routing.
-            if (eventId == bannerID)
+            if (requestId == bannerID)
             {
-                BannerID = evt.dwObjectID;               
+                BannerID = assignedObject.dwObjectID;               
             }
-            else if (eventId == smoke1ID)
+            else if (requestId == smoke1ID)
             {
-                Smoke1ID = evt.dwObjectID;
+                Smoke1ID = assignedObject.dwObjectID;
             }
-            else if (eventId == smoke2ID)
+            else if (requestId == smoke2ID)
             {
-                Smoke2ID = evt.dwObjectID;
+                Smoke2ID = assignedObject.dwObjectID;
             }
-            else if (eventId == smoke3ID)
+            else if (requestId == smoke3ID)
             {
-                Smoke3ID = evt.dwObjectID;
+                Smoke3ID = assignedObject.dwObjectID;
             }
-            else if (eventId == smoke4ID)
+            else if (requestId == smoke4ID)
             {
-                Smoke4ID = evt.dwObjectID;
+                Smoke4ID = assignedObject.dwObjectID;
             }
-            else if (eventId == smoke5ID)
+            else if (requestId == smoke5ID)
             {
-                Smoke5ID = evt.dwObjectID;
+                Smoke5ID = assignedObject.dwObjectID;
             }
-            else if (eventId == waterID)
+            else if (requestId == waterID)
             {
-                WaterID = evt.dwObjectID;
+                WaterID = assignedObject.dwObjectID;
             }
 
             // Both truck kinds share tracking and route setup. Only the speeds and the second
             // waypoint's offset differ.
-            if ((eventId == firefightertruckID) || (eventId == firefightertruckfloatID))
+            if ((requestId == firefightertruckID) || (requestId == firefightertruckfloatID))
             {
-                TruckID = evt.dwObjectID;
+                TruckID = assignedObject.dwObjectID;
 
                 // Latitude and longitude are polled once per second as two separate requests,
                 // which is why each reply fills only one coordinate.
@@ -392,7 +387,7 @@ namespace DalviVio.Class
                 waypoints[1].ktsSpeed = 130;
                 waypoints[1].percentThrottle = 100;
 
-                if (eventId == firefightertruckID)
+                if (requestId == firefightertruckID)
                 {
                     waypoints[0].ktsSpeed = 75;
 
@@ -403,7 +398,7 @@ namespace DalviVio.Class
                     waypoints[1].ktsSpeed = 75;
 
                 }
-                else if (eventId == firefightertruckfloatID)
+                else if (requestId == firefightertruckfloatID)
                 {
                     waypoints[0].ktsSpeed = 20;
 
@@ -448,14 +443,14 @@ namespace DalviVio.Class
         /// <summary>
         /// Init simconnect.
         /// </summary>
-        /// <param name="handler">Handler recovered from the form.</param>
-        /// <param name="t">Timer</param>
-        public void Init(IntPtr handler, Timer t)
+        /// <param name="windowHandle">Handle of the form whose message loop forwards WM_USER_SIMCONNECT.</param>
+        /// <param name="requestTimer">Timer</param>
+        public void Init(IntPtr windowHandle, Timer requestTimer)
         {
-            timer = t;
+            timer = requestTimer;
             // The handle must belong to the window whose message loop forwards WM_USER_SIMCONNECT.
             // "DalviVio" is the client name shown to the simulator.
-            mySimConnect = new SimConnect("DalviVio", handler, WM_USER_SIMCONNECT, null, 0);
+            mySimConnect = new SimConnect("DalviVio", windowHandle, WM_USER_SIMCONNECT, null, 0);
             // Definitions and handlers are registered before the timer starts, so the first
             // Request already finds DEFINITIONS.scData.
             initDataRequest();
@@ -520,7 +515,7 @@ namespace DalviVio.Class
             // exactly one variable that matches the single double being sent. Without the clear,
             // variables would pile up across calls.
             mySimConnect.AddToDataDefinition(DEFINITIONS.push, simvar, unit, SIMCONNECT_DATATYPE.FLOAT64, 0.0f, SimConnect.SIMCONNECT_UNUSED);
-            mySimConnect.SetDataOnSimObject(DEFINITIONS.push, SimConnect.SIMCONNECT_OBJECT_ID_USER, 0, (double)value);
+            mySimConnect.SetDataOnSimObject(DEFINITIONS.push, SimConnect.SIMCONNECT_OBJECT_ID_USER, 0, value);
             mySimConnect.ClearDataDefinition(DEFINITIONS.push);
         }
 
@@ -547,7 +542,7 @@ namespace DalviVio.Class
                 // its attitude was before.
                 location.bank = 0;
                 location.pitch = 0;
-                mySimConnect.SetDataOnSimObject(DEFINITIONS.StructPlaneAGL, SimConnect.SIMCONNECT_OBJECT_ID_USER, SIMCONNECT_DATA_SET_FLAG.DEFAULT, (StructPlaneAGL)location);
+                mySimConnect.SetDataOnSimObject(DEFINITIONS.StructPlaneAGL, SimConnect.SIMCONNECT_OBJECT_ID_USER, SIMCONNECT_DATA_SET_FLAG.DEFAULT, location);
             }
             else
             {
@@ -558,7 +553,7 @@ namespace DalviVio.Class
                 location.heading = heading;
                 location.bank = 0;
                 location.pitch = 0;
-                mySimConnect.SetDataOnSimObject(DEFINITIONS.StructPlaneMSL, SimConnect.SIMCONNECT_OBJECT_ID_USER, SIMCONNECT_DATA_SET_FLAG.DEFAULT, (StructPlaneMSL)location);
+                mySimConnect.SetDataOnSimObject(DEFINITIONS.StructPlaneMSL, SimConnect.SIMCONNECT_OBJECT_ID_USER, SIMCONNECT_DATA_SET_FLAG.DEFAULT, location);
             }
         }
     }

@@ -66,9 +66,9 @@ namespace DalviVio.Core
                 {
                     try
                     {
-                        TcpClient c = listener.AcceptTcpClient();
+                        TcpClient client = listener.AcceptTcpClient();
                         TcpHandleClientThread = new Thread(HandleIncomingConnections);
-                        TcpHandleClientThread.Start(c);
+                        TcpHandleClientThread.Start(client);
                         
                     }
                     catch
@@ -87,7 +87,7 @@ namespace DalviVio.Core
             {
                 ServerRunning = false;
                 _appController.ChangeServerStatus(false);
-                if(ex.ErrorCode == 10048)
+                if(ex.ErrorCode == (int)SocketError.AddressAlreadyInUse)
                 {
                     _appController.PortInUse();
                 }
@@ -104,28 +104,28 @@ namespace DalviVio.Core
                 while (ServerRunning)
                 {
                     String request = null;
-                    byte[] requestBody = null;
+                    byte[] response = null;
 
                     TcpClient client = (TcpClient)c;
                     //Get the incoming data
                     NetworkStream stream = client.GetStream();
                     request = BufferToString(stream);
 
-                    HTTPRequest r = new HTTPRequest(request);
+                    HTTPRequest httpRequest = new HTTPRequest(request);
 
-                    if(r.Headers.ContainsKey("Expect") && r.Headers["Expect"] == "100-continue")
+                    if(httpRequest.Headers.ContainsKey("Expect") && httpRequest.Headers["Expect"] == "100-continue")
                     {
-                        requestBody = enc.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
-                        stream.Write(requestBody, 0, requestBody.Length);
+                        response = enc.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
+                        stream.Write(response, 0, response.Length);
 
                         request = BufferToString(stream);
 
-                        r.Body = request;
+                        httpRequest.Body = request;
                     }
 
                     //Write the http response back then close connection.
-                    requestBody = _controller.GetResponse(r);
-                    stream.Write(requestBody, 0, requestBody.Length);
+                    response = _controller.GetResponse(httpRequest);
+                    stream.Write(response, 0, response.Length);
 
                     stream.Close();
                     client.Dispose();

@@ -19,9 +19,9 @@ namespace DalviVio.Core
         public static bool DownloadFile(string url, string path, string filename, string folder = "")
         {
             Corrupted = false;
-            if (!Directory.Exists(Program.GetDirectory() + $"\\MSFSPad\\documents"))
+            if (!Directory.Exists(Program.GetDirectory() + "\\MSFSPad\\documents"))
             {
-                System.IO.Directory.CreateDirectory(Program.GetDirectory() + $"\\MSFSPad\\documents\\");
+                System.IO.Directory.CreateDirectory(Program.GetDirectory() + "\\MSFSPad\\documents\\");
             }
             Downloading = true;
             WebClient client = new WebClient();
@@ -44,7 +44,7 @@ namespace DalviVio.Core
         }
 
 
-        public static void ConvertPdfToImages(string filePath, string fileName, bool delete = true, IApplicationController _appController = null)
+        public static void ConvertPdfToImages(string filePath, string fileName, bool delete = true, IApplicationController appController = null)
         {
             if (!File.Exists(filePath))
             {
@@ -55,38 +55,38 @@ namespace DalviVio.Core
             Stream stream = File.OpenRead(filePath);
             try
             {
-                if (_appController != null)
+                if (appController != null)
                 {
-                    _appController.SetDownloadState(27);
+                    appController.SetDownloadState(27);
                 }
-                string documentsFolder = Program.GetDirectory() + $"\\MSFSPad\\documents\\";
+                string documentsFolder = Program.GetDirectory() + "\\MSFSPad\\documents\\";
                 string outputFolder = documentsFolder + fileName;
                 if (!IsInsideFolder(documentsFolder, outputFolder))
                 {
                     throw new ArgumentException("The document name points outside the documents folder.", nameof(fileName));
                 }
-                List<byte[]> list = Pdf2Png.ConvertAllPages(stream, Quality);
+                List<byte[]> pageImages = Pdf2Png.ConvertAllPages(stream, Quality);
                 stream.Close();
-                if (_appController != null)
+                if (appController != null)
                 {
-                    _appController.SetDownloadState(60);
+                    appController.SetDownloadState(60);
                 }
                 Directory.CreateDirectory(outputFolder);
                 var pageNumber = 0;
-                foreach (byte[] item in list)
+                foreach (byte[] pageImage in pageImages)
                 {
                     pageNumber++;
                     string prefixName = Regex.Replace(fileName, ".*[\\\\/]([^\\\\/]+)$", "$1");
                     // Saved through a file stream, so that the path goes through the framework's file API.
-                    using (MemoryStream page = new MemoryStream(item))
+                    using (MemoryStream page = new MemoryStream(pageImage))
                     using (Image image = Image.FromStream(page))
                     using (FileStream file = File.Create(outputFolder + "\\" + prefixName + "_" + pageNumber.ToString("D3") + ".png"))
                     {
                         image.Save(file, System.Drawing.Imaging.ImageFormat.Png);
                     }
-                    if (_appController != null)
+                    if (appController != null)
                     {
-                        _appController.SetDownloadState(60 + (int)Math.Round((pageNumber) * 40 / (double)list.Count));
+                        appController.SetDownloadState(60 + (int)Math.Round((pageNumber) * 40 / (double)pageImages.Count));
                     }
                 }
                 if (delete)

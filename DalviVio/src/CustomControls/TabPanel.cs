@@ -15,7 +15,7 @@ namespace DalviVio.CustomControls
         #endregion
 
         #region Properties
-        public bool SelectedTab       {
+        public bool IsSelected       {
             get
             {
                 return selected;
@@ -87,13 +87,13 @@ namespace DalviVio.CustomControls
         private void Clicked(object sender, EventArgs e)
         {
             _presenter.ResetTabs();
-            SelectedTab = true;
+            IsSelected = true;
             contentPanel.Visible = true;
             BackColor = Color.FromArgb(30, 30, 30);
         }
         private void MouseLeft(object sender, EventArgs e)
         {
-            if (!SelectedTab)
+            if (!IsSelected)
             {
                 BackColor = Color.FromArgb(50, 50, 50);
             }

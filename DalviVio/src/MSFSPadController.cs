@@ -62,9 +62,9 @@ namespace DalviVio
                     //request for static components
                     if (req.Path.Contains("."))
                     {
-                        string end = req.Path.Split('.').Last().ToLower();
+                        string extension = req.Path.Split('.').Last().ToLower();
 
-                        switch (end)
+                        switch (extension)
                         {
                             case "html":
                                 try
@@ -218,10 +218,10 @@ namespace DalviVio
                         //request for api
                         if (req.Path.StartsWith("/api/"))
                         {
-                            string q = req.Path.Replace("/api/", "/");
+                            string apiPath = req.Path.Replace("/api/", "/");
                             
                             response.ContentType = "application/json";
-                            switch (q)
+                            switch (apiPath)
                             {
                                 //get aircraft status
                                 case "/aircraft/status":
@@ -234,7 +234,7 @@ namespace DalviVio
                                     response.ResponseBody = getMagVar(req.Querystring);
                                     break;
                                 case "/apikey/get":
-                                    response.ResponseBody = getApi(req.Querystring);
+                                    response.ResponseBody = getApiKey(req.Querystring);
                                     break;
                                 case "/apikey/save":
                                     response.ResponseBody = saveKeys(req.Querystring);
@@ -603,7 +603,7 @@ namespace DalviVio
                 string[] val = param.Split('=');
                 if (val[0] == "start" && Regex.IsMatch(val[1], @"^[01]$"))
                 {
-                    _appController.Settings.NfAutostart = val[1] == "1" ? true : false;
+                    _appController.Settings.NfAutostart = val[1] == "1";
                     _appController.Settings.Save();
                 }
             }
@@ -617,8 +617,7 @@ namespace DalviVio
         /// <returns></returns>
         private byte[] getFastswap()
         {
-            List<Core.Model.Application> list = Core.Model.Application.GetApplications();
-            return enc.GetBytes(JsonConvert.SerializeObject(list));
+            return enc.GetBytes(JsonConvert.SerializeObject(Core.Model.Application.GetApplications()));
         }
 
         /// <summary>
@@ -649,7 +648,7 @@ namespace DalviVio
         private byte[] setFontSize(string querystring)
         {
             string[] val = querystring.Split('&');
-            EClient client = 0;
+            EClient client = EClient.Panel;
             int size = -1;
             foreach (string param in val)
             {
@@ -683,7 +682,7 @@ namespace DalviVio
         {
             string[] val = querystring.Split('&');
             int width = 0;
-            EClient client = 0;
+            EClient client = EClient.Panel;
             foreach (string param in val)
             {
                 string[] tab = param.Split('=');
@@ -716,7 +715,7 @@ namespace DalviVio
         {
             string[] val = querystring.Split('&');
             int width = 0;
-            EClient client = 0;
+            EClient client = EClient.Panel;
             foreach (string param in val)
             {
                 string[] tab = param.Split('=');
@@ -749,7 +748,7 @@ namespace DalviVio
         {
             string[] val = querystring.Split('&');
             int width = 0;
-            EClient client = 0;
+            EClient client = EClient.Panel;
             foreach (string param in val)
             {
                 string[] tab = param.Split('=');
@@ -782,7 +781,7 @@ namespace DalviVio
         {
             string[] val = querystring.Split('&');
             int width = 0;
-            EClient client = 0;
+            EClient client = EClient.Panel;
             foreach (string param in val)
             {
                 string[] tab = param.Split('=');
@@ -815,7 +814,7 @@ namespace DalviVio
         {
             string[] val = querystring.Split('&');
             int scale = -1;
-            EClient client = 0;
+            EClient client = EClient.Panel;
             foreach (string param in val)
             {
                 string[] tab = param.Split('=');
@@ -848,7 +847,7 @@ namespace DalviVio
         {
             string[] val = querystring.Split('&');
             int width = -1;
-            EClient client = 0;
+            EClient client = EClient.Panel;
             foreach (string param in val)
             {
                 string[] tab = param.Split('=');
@@ -904,7 +903,7 @@ namespace DalviVio
                 string[] val = param.Split('=');
                 if (val[0] == "enable" && Regex.IsMatch(val[1], @"^[01]$") && _appController.Settings != null)
                 {
-                    _appController.Settings.WeatherLayer = val[1] == "1" ? true : false;
+                    _appController.Settings.WeatherLayer = val[1] == "1";
                     _appController.Settings.Save();
                 }
             }
@@ -941,7 +940,7 @@ namespace DalviVio
         /// </summary>
         /// <param name="querystring"></param>
         /// <returns></returns>
-        private byte[] getApi(string querystring)
+        private byte[] getApiKey(string querystring)
         {
             string[] val = querystring.Split('&');
             foreach (string param in val)
@@ -1042,9 +1041,9 @@ namespace DalviVio
             bool controlled = false;
             bool helipad = false;
             bool soft = false;
-            bool notam = false;
+            bool weatherStation = false;
 
-            Location aircraft = new Location(_appController.Aircraft.Location.Latitude, _appController.Aircraft.Location.Longitude);
+            Location center = new Location(_appController.Aircraft.Location.Latitude, _appController.Aircraft.Location.Longitude);
             int range = 100;
             string[] tab = querystring.Split('&');
             foreach (string param in tab)
@@ -1052,11 +1051,11 @@ namespace DalviVio
                 string[] val = param.Split('=');
                 if (val[0] == "lat" && WebSec.IsDouble(val[1]))
                 {
-                    aircraft.Latitude = double.Parse(val[1], CultureInfo.InvariantCulture);
+                    center.Latitude = double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
                 if (val[0] == "lng" && WebSec.IsDouble(val[1]))
                 {
-                    aircraft.Longitude = double.Parse(val[1], CultureInfo.InvariantCulture);
+                    center.Longitude = double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
                 if (val[0] == "hard" && val[1] == "true")
                 {
@@ -1072,7 +1071,7 @@ namespace DalviVio
                 }
                 if (val[0] == "weather" && val[1] == "true")
                 {
-                    notam = true;
+                    weatherStation = true;
                 }
                 if (val[0] == "night" && val[1] == "true")
                 {
@@ -1094,11 +1093,9 @@ namespace DalviVio
 
             string toReturn = "[";
 
-            List<Core.Airport> airports = new List<Core.Airport>();
-
             if (_appController.Aircraft != null)
             {
-                airports = Core.Airport.GetNearAirports(aircraft, range, hard, ils, notam, night, controlled, helipad, soft);
+                List<Core.Airport> airports = Core.Airport.GetNearAirports(center, range, hard, ils, weatherStation, night, controlled, helipad, soft);
                 foreach (Core.Airport airport in airports)
                 {
                     toReturn += "{\"lat\":\"" + airport.Location.Latitude.ToString(CultureInfo.InvariantCulture) +
@@ -1125,7 +1122,7 @@ namespace DalviVio
         /// <returns></returns>
         private byte[] getNearVors(string querystring)
         {
-            Location aircraft = new Location(_appController.Aircraft.Location.Latitude, _appController.Aircraft.Location.Longitude);
+            Location center = new Location(_appController.Aircraft.Location.Latitude, _appController.Aircraft.Location.Longitude);
             int range = 200;
             string[] tab = querystring.Split('&');
             foreach (string param in tab)
@@ -1133,11 +1130,11 @@ namespace DalviVio
                 string[] val = param.Split('=');
                 if (val[0] == "lat" && WebSec.IsDouble(val[1]))
                 {
-                    aircraft.Latitude = double.Parse(val[1], CultureInfo.InvariantCulture);
+                    center.Latitude = double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
                 if (val[0] == "lng" && WebSec.IsDouble(val[1]))
                 {
-                    aircraft.Longitude = double.Parse(val[1], CultureInfo.InvariantCulture);
+                    center.Longitude = double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
                 if (val[0] == "range" && WebSec.IsInt(val[1]))
                 {
@@ -1145,12 +1142,9 @@ namespace DalviVio
                 }
             }
 
-            List<Core.Vor> vors = new List<Core.Vor>();
-
             if (_appController.Aircraft != null)
             {
-                vors = Core.Vor.GetNearVors(aircraft, range);
-                return enc.GetBytes(JsonConvert.SerializeObject(vors));
+                return enc.GetBytes(JsonConvert.SerializeObject(Core.Vor.GetNearVors(center, range)));
             }
 
             return enc.GetBytes("{}");
@@ -1163,7 +1157,7 @@ namespace DalviVio
         /// <returns></returns>
         private byte[] getNearPois(string querystring)
         {
-            Location aircraft = new Location(_appController.Aircraft.Location.Latitude, _appController.Aircraft.Location.Longitude);
+            Location center = new Location(_appController.Aircraft.Location.Latitude, _appController.Aircraft.Location.Longitude);
             int range = 200;
             string[] tab = querystring.Split('&');
             foreach (string param in tab)
@@ -1171,11 +1165,11 @@ namespace DalviVio
                 string[] val = param.Split('=');
                 if (val[0] == "lat" && WebSec.IsDouble(val[1]))
                 {
-                    aircraft.Latitude = double.Parse(val[1], CultureInfo.InvariantCulture);
+                    center.Latitude = double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
                 if (val[0] == "lng" && WebSec.IsDouble(val[1]))
                 {
-                    aircraft.Longitude = double.Parse(val[1], CultureInfo.InvariantCulture);
+                    center.Longitude = double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
                 if (val[0] == "range" && WebSec.IsInt(val[1]))
                 {
@@ -1183,12 +1177,9 @@ namespace DalviVio
                 }
             }
 
-            List<Core.Poi> list = new List<Core.Poi>();
-
             if (_appController.Aircraft != null)
             {
-                list = Core.Poi.LoadAllPois(aircraft, range);
-                return enc.GetBytes(JsonConvert.SerializeObject(list));
+                return enc.GetBytes(JsonConvert.SerializeObject(Core.Poi.LoadAllPois(center, range)));
             }
 
             return enc.GetBytes("{}");
@@ -1201,7 +1192,7 @@ namespace DalviVio
         /// <returns></returns>
         private byte[] getNearNdbs(string querystring)
         {
-            Location aircraft = new Location(_appController.Aircraft.Location.Latitude, _appController.Aircraft.Location.Longitude);
+            Location center = new Location(_appController.Aircraft.Location.Latitude, _appController.Aircraft.Location.Longitude);
             int range = 200;
             string[] tab = querystring.Split('&');
             foreach (string param in tab)
@@ -1209,11 +1200,11 @@ namespace DalviVio
                 string[] val = param.Split('=');
                 if (val[0] == "lat" && WebSec.IsDouble(val[1]))
                 {
-                    aircraft.Latitude = double.Parse(val[1], CultureInfo.InvariantCulture);
+                    center.Latitude = double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
                 if (val[0] == "lng" && WebSec.IsDouble(val[1]))
                 {
-                    aircraft.Longitude = double.Parse(val[1], CultureInfo.InvariantCulture);
+                    center.Longitude = double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
                 if (val[0] == "range" && WebSec.IsInt(val[1]))
                 {
@@ -1221,12 +1212,9 @@ namespace DalviVio
                 }
             }
 
-            List<Core.Ndb> ndbs = new List<Core.Ndb>();
-
             if (_appController.Aircraft != null)
             {
-                ndbs = Core.Ndb.GetNearNdbs(aircraft, range);
-                return enc.GetBytes(JsonConvert.SerializeObject(ndbs));
+                return enc.GetBytes(JsonConvert.SerializeObject(Core.Ndb.GetNearNdbs(center, range)));
             }
 
             return enc.GetBytes("{}");
@@ -1242,10 +1230,10 @@ namespace DalviVio
             string[] tab = querystring.Split('=');
             if (tab[0] == "icao" && WebSec.IsAlphanum(tab[1]))
             {
-                Core.Airport a = Core.Airport.GetAirport(tab[1]);
-                if (a == null) return enc.GetBytes("{}");
+                Core.Airport airport = Core.Airport.GetAirport(tab[1]);
+                if (airport == null) return enc.GetBytes("{}");
 
-                return enc.GetBytes(JsonConvert.SerializeObject(a));
+                return enc.GetBytes(JsonConvert.SerializeObject(airport));
             }
             return enc.GetBytes("{}");
         }
@@ -1383,8 +1371,8 @@ namespace DalviVio
             {
                 MSFSPad.ResetNavdata();
                 _appController.Settings.NavdataImported = false;
-                Thread t = new Thread(NavdataProcess.ImportNavdata);
-                t.Start(_appController.Settings);
+                Thread importThread = new Thread(NavdataProcess.ImportNavdata);
+                importThread.Start(_appController.Settings);
                 return enc.GetBytes("{\"running\":\"true\"}");
             }
             catch (Exception)
@@ -1686,14 +1674,14 @@ namespace DalviVio
 
             if (folderExists(path))
             {
-                string[] dir = Directory.GetFiles(Program.GetDirectory() + "\\MSFSPad\\documents\\" + Regex.Replace(path, "^\\/documents\\/", ""));
+                string[] files = Directory.GetFiles(Program.GetDirectory() + "\\MSFSPad\\documents\\" + Regex.Replace(path, "^\\/documents\\/", ""));
                 string toReturn = "[";
                 //Directory list
-                foreach (string d in dir)
+                foreach (string file in files)
                 {
-                    if (d.EndsWith(".png") || d.EndsWith(".jpg") || d.EndsWith(".jpeg") || d.EndsWith(".bmp"))
+                    if (file.EndsWith(".png") || file.EndsWith(".jpg") || file.EndsWith(".jpeg") || file.EndsWith(".bmp"))
                     {
-                        toReturn += "{\"name\":\"/documents/" + path + "/" + d.Split('\\', '/').Last() + "\"},";
+                        toReturn += "{\"name\":\"/documents/" + path + "/" + file.Split('\\', '/').Last() + "\"},";
                     }
                 }
                 if (toReturn.EndsWith(","))
@@ -1706,14 +1694,14 @@ namespace DalviVio
             }
             else
             {
-                string[] dir = Directory.GetFiles(Program.GetDirectory() + "\\MSFSPad\\demo\\chart");
+                string[] files = Directory.GetFiles(Program.GetDirectory() + "\\MSFSPad\\demo\\chart");
                 string toReturn = "[";
                 //Directory list
-                foreach (string d in dir)
+                foreach (string file in files)
                 {
-                    if (d.EndsWith(".png") || d.EndsWith(".jpg"))
+                    if (file.EndsWith(".png") || file.EndsWith(".jpg"))
                     {
-                        toReturn += "{\"name\":\"/demo/chart/" + d.Split('\\', '/').Last() + "\"},";
+                        toReturn += "{\"name\":\"/demo/chart/" + file.Split('\\', '/').Last() + "\"},";
                     }
                 }
                 if (toReturn.EndsWith(","))
@@ -1812,8 +1800,7 @@ namespace DalviVio
                 string[] val = param.Split('=');
                 if (val[0] == "fp")
                 {
-                    List<Segment> segments = JsonConvert.DeserializeObject<List<Segment>>(WebUtility.UrlDecode(val[1]));
-                    _appController.Segments = segments;
+                    _appController.Segments = JsonConvert.DeserializeObject<List<Segment>>(WebUtility.UrlDecode(val[1]));
                 }
             }
 
@@ -1924,11 +1911,11 @@ namespace DalviVio
             }
 
             if (Shortcut.SaveShortcuts(new Dictionary<string, Shortcut>() {
-                { "showhide", show },
-                { "swplay", swp },
-                { "swreset", swr },
-                { "fsleft", fsl },
-                { "fsright", fsr },
+                { Shortcut.SHOWHIDE, show },
+                { Shortcut.SWPLAY, swp },
+                { Shortcut.SWRESET, swr },
+                { Shortcut.FSLEFT, fsl },
+                { Shortcut.FSRIGHT, fsr },
             }))
             {
                 return enc.GetBytes("{\"success\":\"true\"}");
@@ -2001,31 +1988,31 @@ namespace DalviVio
                 string[] val = param.Split('=');
                 if (val[0] == "plane" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.Plane = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.Plane = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "airports" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.Airports = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.Airports = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "icao" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.Icao = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.Icao = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "hardRunway" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.HardRunways = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.HardRunways = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "ils" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.Ils = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.Ils = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "weatherStation" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.WeatherStation = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.WeatherStation = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "nightLights" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.NightLight = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.NightLight = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "airportRange" && WebSec.IsInt(WebUtility.UrlDecode(val[1])))
                 {
@@ -2033,11 +2020,11 @@ namespace DalviVio
                 }
                 if (val[0] == "vor" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.Vor = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.Vor = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "ndb" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.Ndb = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.Ndb = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "navaidsRange" && WebSec.IsInt(WebUtility.UrlDecode(val[1])))
                 {
@@ -2045,7 +2032,7 @@ namespace DalviVio
                 }
                 if (val[0] == "poi" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.Poi = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.Poi = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "poisRange" && WebSec.IsInt(WebUtility.UrlDecode(val[1])))
                 {
@@ -2053,23 +2040,23 @@ namespace DalviVio
                 }
                 if (val[0] == "headings" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.Heading = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.Heading = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "aircraftInfo" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.AircraftInfo = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.AircraftInfo = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "controlled" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.Controlled = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.Controlled = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "softRunway" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.SoftRunways = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.SoftRunways = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "helipad" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    filter.Helipad = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    filter.Helipad = WebUtility.UrlDecode(val[1]) == "true";
                 }
             }
 
@@ -2094,35 +2081,35 @@ namespace DalviVio
 
                 if (val[0] == "aerial" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    map.Aerial = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    map.Aerial = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "aerialLabel" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    map.AerialWithLabel = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    map.AerialWithLabel = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "road" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    map.Road = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    map.Road = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "relief" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    map.Relief = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    map.Relief = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "canvasL" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    map.CanvasLight = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    map.CanvasLight = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "canvasD" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    map.CanvasDark = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    map.CanvasDark = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "grayscale" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    map.Grayscale = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    map.Grayscale = WebUtility.UrlDecode(val[1]) == "true";
                 }
                 if (val[0] == "osm" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    map.OpenStreetMap = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    map.OpenStreetMap = WebUtility.UrlDecode(val[1]) == "true";
                 }
             }
 
@@ -2163,7 +2150,7 @@ namespace DalviVio
                 string[] val = param.Split('=');
                 if (val[0] == "contrast" && WebSec.IsBool(WebUtility.UrlDecode(val[1])))
                 {
-                    _appController.Settings.HighContrast = WebUtility.UrlDecode(val[1]) == "true" ? true : false;
+                    _appController.Settings.HighContrast = WebUtility.UrlDecode(val[1]) == "true";
                     _appController.Settings.Save();
                 }
             }
@@ -2178,22 +2165,22 @@ namespace DalviVio
         /// <returns></returns>
         private byte[] getMagVar(string querystring)
         {
-            Location aircraft = new Location(_appController.Aircraft.Location.Latitude, _appController.Aircraft.Location.Longitude);
+            Location location = new Location(_appController.Aircraft.Location.Latitude, _appController.Aircraft.Location.Longitude);
             string[] tab = querystring.Split('&');
             foreach (string param in tab)
             {
                 string[] val = param.Split('=');
                 if (val[0] == "lat" && WebSec.IsDouble(val[1]))
                 {
-                    aircraft.Latitude = double.Parse(val[1], CultureInfo.InvariantCulture);
+                    location.Latitude = double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
                 if (val[0] == "lng" && WebSec.IsDouble(val[1]))
                 {
-                    aircraft.Longitude = double.Parse(val[1], CultureInfo.InvariantCulture);
+                    location.Longitude = double.Parse(val[1], CultureInfo.InvariantCulture);
                 }
             }
 
-            double magvar = aircraft.GetMagVar();
+            double magvar = location.GetMagVar();
             return enc.GetBytes("{\"magvar\":\"" + magvar + "\"}");
         }
 
@@ -2253,8 +2240,8 @@ namespace DalviVio
                 string[] val = param.Split('=');
                 if (val[0] == "path")
                 {
-                    Fpl f = new Fpl(WebUtility.UrlDecode(val[1]), _appController.Settings.FplFolder);
-                    return enc.GetBytes(JsonConvert.SerializeObject(f.ConvertToFpl()));
+                    Fpl flightPlan = new Fpl(WebUtility.UrlDecode(val[1]), _appController.Settings.FplFolder);
+                    return enc.GetBytes(JsonConvert.SerializeObject(flightPlan.ConvertToFpl()));
                 }
             }
 
@@ -2388,8 +2375,8 @@ namespace DalviVio
                     string result = "";
 
                     string fileName = Program.GetDirectory() + "\\" + guid;
-                    using (WebClient c = new WebClient())
-                    using (var stream = new MemoryStream(c.UploadFile("https://dalvivio.example/sharing/index.php?mail=" + Reg.ReadValue("email"), "POST", fileName)))
+                    using (WebClient webClient = new WebClient())
+                    using (var stream = new MemoryStream(webClient.UploadFile("https://dalvivio.example/sharing/index.php?mail=" + Reg.ReadValue("email"), "POST", fileName)))
                     using (var reader = new StreamReader(stream))
                     {
                         result = reader.ReadToEnd();
@@ -2437,10 +2424,10 @@ namespace DalviVio
                                 string dataReceived = reader.ReadToEnd();
                                 if (dataReceived.StartsWith("<?xml"))
                                 {
-                                    Fpl f = new Fpl(dataReceived);
-                                    if (!f.Error)
+                                    Fpl flightPlan = new Fpl(dataReceived);
+                                    if (!flightPlan.Error)
                                     {
-                                        return enc.GetBytes(JsonConvert.SerializeObject(f.ConvertToFpl()));
+                                        return enc.GetBytes(JsonConvert.SerializeObject(flightPlan.ConvertToFpl()));
                                     }
                                     return enc.GetBytes("{\"success\":\"false\",\"error\":\"corrupted\"}");
                                 }
@@ -2585,7 +2572,7 @@ namespace DalviVio
         public byte[] getVisualsSettings(string querystring)
         {
             string[] tab = querystring.Split('&');
-            EClient client = 0;
+            EClient client = EClient.Panel;
             foreach (string param in tab)
             {
                 string[] val = param.Split('=');
@@ -2629,9 +2616,9 @@ namespace DalviVio
         /// <returns></returns>
         public byte[] getClipboard()
         {
-            ClipboardAsync c = new ClipboardAsync();
-            c.GetText();
-            return enc.GetBytes(JsonConvert.SerializeObject(c));
+            ClipboardAsync clipboard = new ClipboardAsync();
+            clipboard.GetText();
+            return enc.GetBytes(JsonConvert.SerializeObject(clipboard));
         }
 
         /// <summary>
@@ -2676,7 +2663,7 @@ namespace DalviVio
         {
             string[] tab = querystring.Split('&');
             string stamp = "";
-            EClient client = 0;
+            EClient client = EClient.Panel;
             foreach (string param in tab)
             {
                 string[] val = param.Split('=');

@@ -1461,7 +1461,7 @@ namespace DalviVio
         /// <returns></returns>
         private byte[] getNearestAwcWeather()
         {
-            string toReturn = Weather.GetNearestStationIcao(_appController.Aircraft.Location);
+            string toReturn = Weather.GetNearestStationWeather(_appController.Aircraft.Location);
             //check pro
             if (!rwa())
             {

@@ -48,7 +48,7 @@ namespace DalviVio.Core
             // 1.5708 becomes 90.
             TrueHeading = Math.Round(180.0 / Math.PI * scData.TrueHeading);
             Heading = Math.Round(180.0 / Math.PI * scData.Heading);
-            OnGround = scData.OnGround == 1.0 ? true : false;
+            OnGround = scData.OnGround == 1.0;
             // Keeps the highest altitude above sea level seen since this object was created; it
             // never decreases.
             AltitudeMax = scData.AltAsl > AltitudeMax ? scData.AltAsl : AltitudeMax;
@@ -56,7 +56,7 @@ namespace DalviVio.Core
             Vs = scData.Vs * 60.0;
             Model = scData.Title;
             CgAlt = scData.CgAlt;
-            SlewActive = scData.Slew == 1.0 ? true : false;
+            SlewActive = scData.Slew == 1.0;
         }
     }
 }

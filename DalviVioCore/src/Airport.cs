@@ -73,8 +73,8 @@ namespace DalviVio.Core
                 Ident = Database.SafeGetString(reader, 1);
                 Name = Database.SafeGetString(reader, 2);
                 City = Database.SafeGetString(reader, 3);
-                AvGas = Database.SafeGetInt32(reader, 4) > 0 ? true : false;
-                JetFuel = Database.SafeGetInt32(reader, 5) > 0 ? true : false;
+                AvGas = Database.SafeGetInt32(reader, 4) > 0;
+                JetFuel = Database.SafeGetInt32(reader, 5) > 0;
                 // Frequencies are stored as integers and divided by 1000 with three decimals, so
                 // 118500 becomes "118.500".
                 TowerFrequency = string.Format("{0:0.000}", Convert.ToDouble(Database.SafeGetInt32(reader, 6)) / 1000);
@@ -82,8 +82,8 @@ namespace DalviVio.Core
                 AwosFrequency = string.Format("{0:0.000}", Convert.ToDouble(Database.SafeGetInt32(reader, 8)) / 1000);
                 AsosFrequency = string.Format("{0:0.000}", Convert.ToDouble(Database.SafeGetInt32(reader, 9)) / 1000);
                 UnicomFrequency = string.Format("{0:0.000}", Convert.ToDouble(Database.SafeGetInt32(reader, 10)) / 1000);
-                Closed = Database.SafeGetInt32(reader, 11) > 0 ? true : false;
-                Military = Database.SafeGetInt32(reader, 12) > 0 ? true : false;
+                Closed = Database.SafeGetInt32(reader, 11) > 0;
+                Military = Database.SafeGetInt32(reader, 12) > 0;
                 Altitude = Database.SafeGetInt32(reader, 13);
                 MagVar = Database.SafeGetDouble(reader, 14);
                 // Column 16 is laty and column 15 is lonx, so they are swapped here to pass
@@ -148,7 +148,7 @@ namespace DalviVio.Core
         public static (string, double) GetNearestAirport(Location location)
         {
             string ident = "";
-            double test3 = -1;
+            double distance = -1;
             // Coordinates are written with the invariant culture so a comma decimal separator
             // cannot break the SQL.
             string query = "SELECT ident, ABS(lonx - "+ location.Longitude.ToString(CultureInfo.InvariantCulture) + ") + ABS(laty - "+ location.Latitude.ToString(CultureInfo.InvariantCulture) + ") as test" + 
@@ -157,9 +157,9 @@ namespace DalviVio.Core
             {
                 reader.Read();
                 ident = Database.SafeGetString(reader, 0);
-                test3 = Database.SafeGetDouble(reader, 1);
+                distance = Database.SafeGetDouble(reader, 1);
             }
-            return (ident, test3);
+            return (ident, distance);
         }
 
         /// <summary>
@@ -219,7 +219,7 @@ namespace DalviVio.Core
         {
             List<Airport> airports = new List<Airport>();
 
-            BoundingBox boundingBox = BoundingBox.GetBoundingBox(location, (int)range);
+            BoundingBox boundingBox = BoundingBox.GetBoundingBox(location, range);
             List<string> options = new List<string>();
             // Always required, so places with neither runways nor helipads are never returned.
             options.Add("(num_runways > 0 OR num_helipad > 0)");
@@ -264,29 +264,29 @@ namespace DalviVio.Core
             }
 
             // The bounding box is a plain latitude and longitude range around the location.
-            string search = "WHERE laty >= " + boundingBox.MinPoint.Latitude.ToString(CultureInfo.InvariantCulture) +
+            string whereClause = "WHERE laty >= " + boundingBox.MinPoint.Latitude.ToString(CultureInfo.InvariantCulture) +
                             " AND laty <= " + boundingBox.MaxPoint.Latitude.ToString(CultureInfo.InvariantCulture) +
                             " AND lonx >= " + boundingBox.MinPoint.Longitude.ToString(CultureInfo.InvariantCulture) +
                             " AND lonx <= " + boundingBox.MaxPoint.Longitude.ToString(CultureInfo.InvariantCulture);
             for (int i = 0; i < options.Count; i++)
             {
-                search += $" AND {options[i]}";
+                whereClause += $" AND {options[i]}";
             }
 
-            string queary;
+            string query;
             if (!controlled)
             {
-                queary = @"SELECT airport_id, ident, laty, lonx, mag_var, num_runway_hard, num_runway_soft, num_runway_light, longest_runway_length, num_helipad FROM airport " + search;
+                query = @"SELECT airport_id, ident, laty, lonx, mag_var, num_runway_hard, num_runway_soft, num_runway_light, longest_runway_length, num_helipad FROM airport " + whereClause;
             }
             else
             {
                 // The join yields one row per matching tower entry, so an airport with several
                 // tower frequencies can appear more than once.
-                queary = @"SELECT airport.airport_id, ident, laty, lonx, mag_var, num_runway_hard, num_runway_soft, num_runway_light, longest_runway_length, num_helipad FROM airport " +
-                          "JOIN com ON airport.airport_id=com.airport_id " + search;
+                query = @"SELECT airport.airport_id, ident, laty, lonx, mag_var, num_runway_hard, num_runway_soft, num_runway_light, longest_runway_length, num_helipad FROM airport " +
+                          "JOIN com ON airport.airport_id=com.airport_id " + whereClause;
             }
 
-            using (System.Data.SQLite.SQLiteDataReader reader = Database.GetNavdataReader(queary))
+            using (System.Data.SQLite.SQLiteDataReader reader = Database.GetNavdataReader(query))
             {
                 while (reader.Read())
                 {

@@ -55,17 +55,17 @@ namespace DalviVio.Core
             }
             // The sign is removed first so Floor works on the magnitude; otherwise southern and
             // western values would round away from zero.
-            double d1 = Math.Floor(lat * latSign);
+            double latDegrees = Math.Floor(lat * latSign);
             // Whole degrees use the current culture while minutes and seconds use the invariant
             // one.
-            coord += d1.ToString() + "° ";
+            coord += latDegrees.ToString() + "° ";
             // Minutes are rounded to three decimals before the seconds are taken from them, so
             // seconds come from the rounded minutes.
-            double andereD = Math.Round((lat * latSign - d1) * 60, 3);
-            double d2 = Math.Floor(andereD);
-            coord += d2.ToString(CultureInfo.InvariantCulture) + "' ";
-            double andereD2 = Math.Round((andereD - d2) * 60, 3);
-            coord += andereD2.ToString(CultureInfo.InvariantCulture) + "\",";
+            double latMinutes = Math.Round((lat * latSign - latDegrees) * 60, 3);
+            double latWholeMinutes = Math.Floor(latMinutes);
+            coord += latWholeMinutes.ToString(CultureInfo.InvariantCulture) + "' ";
+            double latSeconds = Math.Round((latMinutes - latWholeMinutes) * 60, 3);
+            coord += latSeconds.ToString(CultureInfo.InvariantCulture) + "\",";
 
             if (lng >= 0)
             {
@@ -76,13 +76,13 @@ namespace DalviVio.Core
                 lonSign = -1;
                 coord += "W";
             }
-            double d3 = Math.Floor(lng * lonSign);
-            coord += d3.ToString() + "° ";
-            double andereD3 = Math.Round((lng * lonSign - d3) * 60, 3);
-            double d4 = Math.Floor(andereD3);
-            coord += d4.ToString(CultureInfo.InvariantCulture) + "' ";
-            double andereD4 = Math.Round((andereD3 - d4) * 60, 3);
-            coord += andereD4.ToString(CultureInfo.InvariantCulture) + "\"";
+            double lonDegrees = Math.Floor(lng * lonSign);
+            coord += lonDegrees.ToString() + "° ";
+            double lonMinutes = Math.Round((lng * lonSign - lonDegrees) * 60, 3);
+            double lonWholeMinutes = Math.Floor(lonMinutes);
+            coord += lonWholeMinutes.ToString(CultureInfo.InvariantCulture) + "' ";
+            double lonSeconds = Math.Round((lonMinutes - lonWholeMinutes) * 60, 3);
+            coord += lonSeconds.ToString(CultureInfo.InvariantCulture) + "\"";
 
             return coord;
         }

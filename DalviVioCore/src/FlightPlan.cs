@@ -36,8 +36,8 @@ namespace DalviVio.Core
             var wbreq = WebRequest.Create("http://rfinder.asalink.net/free/autoroute_rtx.php");
             // The form body is built by plain interpolation, so departure and destination must not
             // contain '&' or '='.
-            string url = $"id1={Departure}&ic1=&id2={Destination}&ic2=&minalt=&maxalt=&lvl={FlightLevel}&dbid=2107&usesid=Y&usestar=Y&easet=Y&rnav=Y&nats=R";
-            var data = Encoding.UTF8.GetBytes(url);
+            string formBody = $"id1={Departure}&ic1=&id2={Destination}&ic2=&minalt=&maxalt=&lvl={FlightLevel}&dbid=2107&usesid=Y&usestar=Y&easet=Y&rnav=Y&nats=R";
+            var data = Encoding.UTF8.GetBytes(formBody);
             wbreq.Method = "POST";
             wbreq.ContentType = "application/x-www-form-urlencoded";
             wbreq.ContentLength = data.Length;
@@ -50,7 +50,7 @@ namespace DalviVio.Core
             using (newStream = resp.GetResponseStream())
             {
                 StreamReader sr = new StreamReader(newStream);
-                string content = sr.ReadToEnd();
+                sr.ReadToEnd();
             }
         }
         /// <summary>

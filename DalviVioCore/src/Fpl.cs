@@ -14,7 +14,7 @@ namespace DalviVio.Core
     /// </summary>
     public class Fpl
     {
-        private List<AtcWaypoint> fpl = new List<AtcWaypoint>();
+        private List<AtcWaypoint> atcWaypoints = new List<AtcWaypoint>();
         public bool Error { get; set; } = false;
         
         /// <summary>
@@ -68,12 +68,12 @@ namespace DalviVio.Core
         private void load(XmlDataDocument xmldoc)
         {
             // Only ATCWaypoint elements are read; other parts of the plan are ignored.
-            XmlNodeList xmlnode = xmldoc.GetElementsByTagName("ATCWaypoint");
-            for (int i = 0; i < xmlnode.Count; i++)
+            XmlNodeList atcWaypointNodes = xmldoc.GetElementsByTagName("ATCWaypoint");
+            for (int i = 0; i < atcWaypointNodes.Count; i++)
             {
                 AtcWaypoint atcWaypoint = new AtcWaypoint();
 
-                XmlNode xmlWpt = xmlnode[i];
+                XmlNode xmlWpt = atcWaypointNodes[i];
                 XmlAttribute id = xmlWpt.Attributes["id"];
                 if (id != null)
                 {
@@ -93,15 +93,15 @@ namespace DalviVio.Core
                     }
                     if (node.Name == "ICAO")
                     {
-                        foreach (XmlNode node2 in node.ChildNodes)
+                        foreach (XmlNode icaoNode in node.ChildNodes)
                         {
-                            if (node2.Name == "ICAORegion")
+                            if (icaoNode.Name == "ICAORegion")
                             {
-                                atcWaypoint.Region = node2.InnerText;
+                                atcWaypoint.Region = icaoNode.InnerText;
                             }
-                            if (node2.Name == "ICAOIdent")
+                            if (icaoNode.Name == "ICAOIdent")
                             {
-                                atcWaypoint.Ident = node2.InnerText;
+                                atcWaypoint.Ident = icaoNode.InnerText;
                             }
                         }
                     }
@@ -120,7 +120,7 @@ namespace DalviVio.Core
                     {
                         atcWaypoint.Ident = atcWaypoint.Id;
                     }
-                    fpl.Add(atcWaypoint);
+                    atcWaypoints.Add(atcWaypoint);
                 }
             }
         }
@@ -131,20 +131,20 @@ namespace DalviVio.Core
         /// </summary>
         public List<Waypoint> ConvertToFpl()
         {
-            Dictionary<int, Waypoint> dico = new Dictionary<int, Waypoint>();
-            Parallel.For(0, fpl.Count,
+            Dictionary<int, Waypoint> waypointsByIndex = new Dictionary<int, Waypoint>();
+            Parallel.For(0, atcWaypoints.Count,
                                   i =>
                                   {
-                                      Waypoint waypoint = new Waypoint(fpl[i]);
+                                      Waypoint waypoint = new Waypoint(atcWaypoints[i]);
                                       // Dictionary is not thread safe, so additions from the
                                       // parallel loop must be locked.
-                                      lock (dico)
+                                      lock (waypointsByIndex)
                                       {
-                                          dico.Add(i, waypoint);
+                                          waypointsByIndex.Add(i, waypoint);
                                       }
                                   });
-            Waypoint[] arr = new Waypoint[dico.Count];
-            foreach (KeyValuePair<int, Waypoint> item in dico)
+            Waypoint[] arr = new Waypoint[waypointsByIndex.Count];
+            foreach (KeyValuePair<int, Waypoint> item in waypointsByIndex)
             {
                 arr[item.Key] = item.Value;
             }
@@ -173,8 +173,7 @@ namespace DalviVio.Core
 
             if (waypoints.Count > 0)
             {
-                // Despite its name, dest is the first waypoint, which is the departure.
-                Waypoint dest = waypoints[0];
+                Waypoint departure = waypoints[0];
                 Waypoint arrival = waypoints.Last();
 
                 XmlDocument doc = new XmlDocument();
@@ -194,13 +193,13 @@ namespace DalviVio.Core
 
                 XmlElement flightplan = doc.CreateElement("FlightPlan.FlightPlan");
                 XmlElement titleNode = doc.CreateElement("Title");
-                titleNode.InnerText = dest.GetFplStyleDescription(false, false) + " to " + arrival.GetFplStyleDescription(false,false);
+                titleNode.InnerText = departure.GetFplStyleDescription(false, false) + " to " + arrival.GetFplStyleDescription(false,false);
                 flightplan.AppendChild(titleNode);
                 XmlElement departureIDNode = doc.CreateElement("DepartureID");
-                departureIDNode.InnerText = dest.GetFplStyleDescription(true, false);
+                departureIDNode.InnerText = departure.GetFplStyleDescription(true, false);
                 flightplan.AppendChild(departureIDNode);
                 XmlElement departureLLANode = doc.CreateElement("DepartureLLA");
-                departureLLANode.InnerText = dest.location.ToGpsCoords();
+                departureLLANode.InnerText = departure.location.ToGpsCoords();
                 flightplan.AppendChild(departureLLANode);
                 XmlElement destinationIDNode = doc.CreateElement("DestinationID");
                 destinationIDNode.InnerText = arrival.GetFplStyleDescription(false, true);
@@ -209,10 +208,10 @@ namespace DalviVio.Core
                 destinationLLANode.InnerText = arrival.location.ToGpsCoords();
                 flightplan.AppendChild(destinationLLANode);
                 XmlElement descrNode = doc.CreateElement("Descr");
-                descrNode.InnerText = dest.GetFplStyleDescription(false, false) + " to " + arrival.GetFplStyleDescription(false,false);
+                descrNode.InnerText = departure.GetFplStyleDescription(false, false) + " to " + arrival.GetFplStyleDescription(false,false);
                 flightplan.AppendChild(descrNode);
                 XmlElement departureNameNode = doc.CreateElement("DepartureName");
-                departureNameNode.InnerText = dest.GetFplStyleDescription(false, false);
+                departureNameNode.InnerText = departure.GetFplStyleDescription(false, false);
                 flightplan.AppendChild(departureNameNode);
                 XmlElement destinationNameNode = doc.CreateElement("DestinationName");
                 destinationNameNode.InnerText = arrival.GetFplStyleDescription(false,false);

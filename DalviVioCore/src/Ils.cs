@@ -25,7 +25,7 @@ namespace DalviVio.Core
             Frequency = string.Format("{0:0.000}", Convert.ToDouble(Database.SafeGetInt32(reader, 3)) / 1000);
             DMERange = Database.SafeGetInt32(reader, 4);
             MagVar = Database.SafeGetDouble(reader, 5);
-            BackCourse = Database.SafeGetInt32(reader, 6) > 0 ? true : false;
+            BackCourse = Database.SafeGetInt32(reader, 6) > 0;
             GSPitch = Database.SafeGetDouble(reader, 7);
             RunwayName = Database.SafeGetString(reader, 8);
             // The stored localizer heading is turned into a true heading with the magnetic

@@ -71,14 +71,14 @@ namespace DalviVio.Core
         /// </summary>
         public static void Install(string file, string number)
         {
-            List<string> pois = System.Linq.Enumerable.ToList(File.ReadLines(file));
+            List<string> lines = File.ReadLines(file).ToList();
 
             Database.PoisWrite("DELETE FROM pois WHERE true");
 
-            foreach (string poi in pois)
+            foreach (string line in lines)
             {
-                string[] element = poi.Split(',');
-                Poi tmpPoi = new Poi(int.Parse(element[0]), element[1], double.Parse(element[2], CultureInfo.InvariantCulture), double.Parse(element[3], CultureInfo.InvariantCulture));
+                string[] fields = line.Split(',');
+                new Poi(int.Parse(fields[0]), fields[1], double.Parse(fields[2], CultureInfo.InvariantCulture), double.Parse(fields[3], CultureInfo.InvariantCulture));
             }
 
 

@@ -18,9 +18,9 @@ namespace DalviVio.Core
         public const string FSLEFT = "fsleft";
         public const string FSRIGHT = "fsright";
 
-        public Shortcut(string m, string k)
+        public Shortcut(string modifier, string keycode)
         {
-            switch (m)
+            switch (modifier)
             {
                 case "lctrl":
                     Modifier = 1;
@@ -44,19 +44,19 @@ namespace DalviVio.Core
                     Modifier = 0;
                     break;
             }
-            // A non-numeric k throws FormatException.
-            Keycode = Int32.Parse(k);
+            // A non-numeric keycode throws FormatException.
+            Keycode = Int32.Parse(keycode);
         }
 
-        public Shortcut(int m, int k)
+        public Shortcut(int modifier, int keycode)
         {
-            Modifier = m;
-            Keycode = k;
+            Modifier = modifier;
+            Keycode = keycode;
         }
 
-        public void SetModifier(string m)
+        public void SetModifier(string modifier)
         {
-            switch (m)
+            switch (modifier)
             {
                 case "lctrl":
                     Modifier = 1;

@@ -35,7 +35,7 @@ namespace DalviVio.Core
             Location = new Location(Database.SafeGetDouble(reader, 7), Database.SafeGetDouble(reader, 8));
             DmeOnly = Database.SafeGetBool(reader, 9);
             // A row with a null dme_altitude has no DME and counts as VOR-only.
-            VorOnly = reader.IsDBNull(10) ? true : false;
+            VorOnly = reader.IsDBNull(10);
         }
 
         public static string GetDescription(string ident, string region)

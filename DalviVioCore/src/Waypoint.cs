@@ -99,7 +99,7 @@ namespace DalviVio.Core
         {
             // position: 0 for first, 1 for last, 2 for middle
             var desc = description;
-            var _type = type;
+            var atcType = type;
             XmlElement icao = doc.CreateElement("ICAO");
             // Points without a real identifier get placeholder idents at the ends of the route and
             // become User points in the middle.
@@ -108,29 +108,29 @@ namespace DalviVio.Core
                 if (position == 0)
                 {
                     desc = "CUSTD"; //Custom Departure
-                    _type = "Intersection";
+                    atcType = "Intersection";
                     XmlElement ident = doc.CreateElement("ICAOIdent");
                     ident.InnerText = desc;
                     icao.AppendChild(ident);
                 }
                 if (position == 2)
                 {
-                    // At this point _type still equals type, so only a Poi keeps its encoded
+                    // At this point atcType still equals type, so only a Poi keeps its encoded
                     // description. Every other middle point is named "Custom".
-                    if (_type == "Poi") {
-                        _type = "User";
+                    if (atcType == "Poi") {
+                        atcType = "User";
                         desc = GetFplStyleDescription();
                     }
                     else {
                         desc = "Custom";
                     }
-                    _type = "User";
+                    atcType = "User";
                     // A null icao means no ICAO child is appended below.
                     icao = null;
                 }
                 if(position == 1) {
                     desc = "CUSTA"; //Custom Arrivel
-                    _type = "Intersection";
+                    atcType = "Intersection";
                     XmlElement ident = doc.CreateElement("ICAOIdent");
                     ident.InnerText = desc;
                     icao.AppendChild(ident);
@@ -175,7 +175,7 @@ namespace DalviVio.Core
             // raw description.
             element.SetAttribute("id", desc);
             XmlElement stype = doc.CreateElement("ATCWaypointType");
-            stype.InnerText = _type;
+            stype.InnerText = atcType;
             element.AppendChild(stype);
             XmlElement position_element = doc.CreateElement("WorldPosition");
             position_element.InnerText = this.location.ToGpsCoords();

@@ -31,7 +31,7 @@ namespace DalviVio.Core
             }
             // Each field is added with a trailing comma, and the last comma is trimmed after the
             // try block.
-            var r = "{";
+            var json = "{";
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://aviationweather.gov/api/data/metar?format=xml&ids=" + ICAO);
             try
             {
@@ -49,18 +49,18 @@ namespace DalviVio.Core
                         if (int.Parse(doc.SelectSingleNode("/response/data").Attributes["num_results"].Value) > 0)
                         {
                             string raw = doc.SelectSingleNode("/response/data/METAR/raw_text").InnerText;
-                            r += "\"raw\":\"" + raw + "\",";
+                            json += "\"raw\":\"" + raw + "\",";
                             XmlNode hgNode = doc.SelectSingleNode("/response/data/METAR/altim_in_hg");
                             if (hgNode != null)
                             {
                                 string hg = hgNode.InnerText;
                                 // Inches of mercury are rounded to 2 decimals. hPa is inHg ×
                                 // 33.8639 rounded to a whole number, e.g. 29.92 gives 1013.
-                                r += "\"hg\":\"" + Math.Round(double.Parse(hg, System.Globalization.CultureInfo.InvariantCulture), 2).ToString(System.Globalization.CultureInfo.InvariantCulture) + "\",";
-                                r += "\"hpa\":\"" + Math.Round(double.Parse(hg, System.Globalization.CultureInfo.InvariantCulture) * 33.863886666667, 0).ToString(System.Globalization.CultureInfo.InvariantCulture) + "\",";
+                                json += "\"hg\":\"" + Math.Round(double.Parse(hg, System.Globalization.CultureInfo.InvariantCulture), 2).ToString(System.Globalization.CultureInfo.InvariantCulture) + "\",";
+                                json += "\"hpa\":\"" + Math.Round(double.Parse(hg, System.Globalization.CultureInfo.InvariantCulture) * 33.863886666667, 0).ToString(System.Globalization.CultureInfo.InvariantCulture) + "\",";
                             }
                             string time = doc.SelectSingleNode("/response/data/METAR/observation_time").InnerText;
-                            r += "\"time\":\"" + time + "\",";
+                            json += "\"time\":\"" + time + "\",";
                             // The default is "VRB" when no direction is reported, and a VRB group
                             // in the raw text overrides any degrees value.
                             string windDir = "VRB";
@@ -72,23 +72,23 @@ namespace DalviVio.Core
                             {
                                 windDir = "VRB";
                             }
-                            r += "\"windDir\":\"" + windDir + "\",";
+                            json += "\"windDir\":\"" + windDir + "\",";
                             string windSpeed = "NA";
                             if (doc.SelectSingleNode("/response/data/METAR/wind_speed_kt") != null)
                             {
                                 windSpeed = doc.SelectSingleNode("/response/data/METAR/wind_speed_kt").InnerText;
                             }
-                            r += "\"windSpeed\":\"" + windSpeed + "\",";
+                            json += "\"windSpeed\":\"" + windSpeed + "\",";
                             // temp_c and dewpoint_c are required. If either is missing the lookup
                             // throws and only the earlier fields are returned.
                             string temp = doc.SelectSingleNode("/response/data/METAR/temp_c").InnerText;
-                            r += "\"temp\":\"" + temp + "\",";
+                            json += "\"temp\":\"" + temp + "\",";
                             string dew = doc.SelectSingleNode("/response/data/METAR/dewpoint_c").InnerText;
-                            r += "\"dew\":\"" + dew + "\",";
+                            json += "\"dew\":\"" + dew + "\",";
                             if (doc.SelectSingleNode("/response/data/METAR/visibility_statute_mi") != null)
                             {
                                 string visibility = doc.SelectSingleNode("/response/data/METAR/visibility_statute_mi").InnerText;
-                                r += "\"visibility\":\"" + visibility + "\",";
+                                json += "\"visibility\":\"" + visibility + "\",";
                             }
                             string clouds = "[";
                             foreach(XmlNode cloud in doc.SelectNodes("/response/data/METAR/sky_condition"))
@@ -110,18 +110,18 @@ namespace DalviVio.Core
                                 clouds = clouds.Remove(clouds.Length - 1, 1);
                             }
                             clouds += "]";
-                            r += "\"clouds\":" + clouds + ",";
+                            json += "\"clouds\":" + clouds + ",";
                         }
                     }
                 }
             }
             catch { }
-            if (r.Length > 1)
+            if (json.Length > 1)
             {
-                r = r.Remove(r.Length - 1, 1);
+                json = json.Remove(json.Length - 1, 1);
             }
-            r += "}";
-            return r;
+            json += "}";
+            return json;
         }
 
         public void Update(Data.SimconnectData scData)
@@ -139,13 +139,13 @@ namespace DalviVio.Core
         /// position, ICAO and heading. It returns "{}" when no station is found or the weather is
         /// empty.
         /// </summary>
-        public static String GetNearestStationIcao(Location location)
+        public static String GetNearestStationWeather(Location location)
         {
             // Stations 1000 NM or farther away are never chosen.
             double nearestDistance = 1000D;
             string icao = "";
-            double lastlat = 0D;
-            double lastlon = 0D;
+            double nearestLat = 0D;
+            double nearestLon = 0D;
             var box = BoundingBox.GetBoundingBox(location, 50);
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create("http://aviationweather.gov/api/data/stationinfo?bbox=" +
                 box.MinPoint.Latitude.ToString(CultureInfo.InvariantCulture) 
@@ -167,40 +167,40 @@ namespace DalviVio.Core
                         {
                             double lat = Double.Parse(station.SelectSingleNode("./latitude").InnerText, CultureInfo.InvariantCulture);
                             double lon = Double.Parse(station.SelectSingleNode("./longitude").InnerText, CultureInfo.InvariantCulture);
-                            var sIcao = station.SelectSingleNode("./station_id").InnerText;
+                            var stationIcao = station.SelectSingleNode("./station_id").InnerText;
                             double distance = Geolocation.GetDistanceInNM(lat, lon, location.Latitude, location.Longitude);
                             // The comparison is strict, so on equal distances the first listed
                             // station wins.
                             if (distance < nearestDistance)
                             {
-                                lastlat = lat;
-                                lastlon = lon;
+                                nearestLat = lat;
+                                nearestLon = lon;
                                 nearestDistance = distance;
-                                icao = sIcao;
+                                icao = stationIcao;
                             }
                         }
                     }
                 }
             }
             catch { }
-            var w = "{}";
+            var json = "{}";
             if (icao != "")
             {
-                w = GetAWCWeather(icao);
+                json = GetAWCWeather(icao);
                 // A length above 2 means the weather has at least one field. Its closing brace is
                 // replaced by the added fields, and the last of them closes the object.
-                if (w.Length > 2)
+                if (json.Length > 2)
                 {
-                    w = w.Remove(w.Length - 1, 1);
-                    w += ",\"miles\":\"" + Math.Round(nearestDistance, 0).ToString(CultureInfo.InvariantCulture) + "\",";
-                    w += "\"latitude\":\"" + lastlat.ToString(CultureInfo.InvariantCulture) + "\",";
-                    w += "\"longitude\":\"" + lastlon.ToString(CultureInfo.InvariantCulture) + "\",";
-                    w += "\"icao\":\"" + icao + "\",";
+                    json = json.Remove(json.Length - 1, 1);
+                    json += ",\"miles\":\"" + Math.Round(nearestDistance, 0).ToString(CultureInfo.InvariantCulture) + "\",";
+                    json += "\"latitude\":\"" + nearestLat.ToString(CultureInfo.InvariantCulture) + "\",";
+                    json += "\"longitude\":\"" + nearestLon.ToString(CultureInfo.InvariantCulture) + "\",";
+                    json += "\"icao\":\"" + icao + "\",";
                     // This is the heading from the given location toward the station.
-                    w += "\"heading\":\"" + Geolocation.GetTrueHeading(location, new Location(lastlat, lastlon), location.GetMagVar()).ToString(CultureInfo.InvariantCulture) + "\"}";
+                    json += "\"heading\":\"" + Geolocation.GetTrueHeading(location, new Location(nearestLat, nearestLon), location.GetMagVar()).ToString(CultureInfo.InvariantCulture) + "\"}";
                 }
             }
-            return w;
+            return json;
         }
     }
 }

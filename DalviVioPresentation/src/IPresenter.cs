@@ -22,17 +22,17 @@ namespace DalviVio.Presentation
         void StartSimconnect();
         void ShowDocumentManager();
         int GetPdfQuality();
-        void ChangePdfQualitySetting(int v);
+        void ChangePdfQualitySetting(int quality);
         void SetPlnFileDirectory(string selectedPath);
         string GetPlnFolder();
-        void ChangeAutoStart(bool @checked);
+        void ChangeAutoStart(bool autoStart);
         bool GetAutoStart();
         string GetCommunityFolder();
         void SetCommunityDirectory(string selectedPath);
-        void ChangeP2AtcSettings(bool checked1, string text, bool checked2, bool checked3, bool checked4);
+        void ChangeP2AtcSettings(bool enabled, string filePath, bool atc, bool pilot, bool suggested);
         bool GetStartMinimized();
-        void ChangeMinimizedStart(bool @checked);
+        void ChangeMinimizedStart(bool startMinimized);
         bool GetExitWithMsfs();
-        void ChangeExitWithMsfs(bool @checked);
+        void ChangeExitWithMsfs(bool exitWithMsfs);
     }
 }

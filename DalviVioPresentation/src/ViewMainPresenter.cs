@@ -89,13 +89,13 @@ namespace DalviVio.Presentation
             return settings.PdfQuality;
         }
 
-        public void ChangePdfQualitySetting(int v)
+        public void ChangePdfQualitySetting(int quality)
         {
             // When the controller has no Settings yet, the change is silently dropped and nothing
             // is saved; the setters below follow the same rule.
             if(_appController.Settings != null)
             {
-                _appController.Settings.PdfQuality = v;
+                _appController.Settings.PdfQuality = quality;
                 _appController.Settings.Save();
             }
         }
@@ -115,11 +115,11 @@ namespace DalviVio.Presentation
             return settings.FplFolder;
         }
 
-        public void ChangeAutoStart(bool @checked)
+        public void ChangeAutoStart(bool autoStart)
         {
             if(_appController.Settings != null)
             {
-                _appController.Settings.AutoStartServer = @checked;
+                _appController.Settings.AutoStartServer = autoStart;
                 _appController.Settings.Save();
             }
         }
@@ -145,28 +145,27 @@ namespace DalviVio.Presentation
             }
         }
 
-        public void ChangeP2AtcSettings(bool checked1, string text, bool checked2, bool checked3, bool checked4)
+        public void ChangeP2AtcSettings(bool enabled, string filePath, bool atc, bool pilot, bool suggested)
         {
             if(_appController.P2atcSettings != null)
             {
-                bool changed = false;
-                // Non-short-circuit AND on two bools; the result is true only when transcripts go
-                // from disabled to enabled.
-                if(!_appController.P2atcSettings.Enabled & checked1)
+                bool justEnabled = false;
+                // True only when transcripts go from disabled to enabled.
+                if(!_appController.P2atcSettings.Enabled && enabled)
                 {
-                    changed = true;
+                    justEnabled = true;
                 }
                 // The flag is captured before Enabled is overwritten, since afterwards the old
                 // state cannot be compared.
-                _appController.P2atcSettings.Enabled = checked1;
-                _appController.P2atcSettings.FilePath = text;
-                _appController.P2atcSettings.Atc = checked2;
-                _appController.P2atcSettings.Pilot = checked3;
-                _appController.P2atcSettings.Suggested = checked4;
+                _appController.P2atcSettings.Enabled = enabled;
+                _appController.P2atcSettings.FilePath = filePath;
+                _appController.P2atcSettings.Atc = atc;
+                _appController.P2atcSettings.Pilot = pilot;
+                _appController.P2atcSettings.Suggested = suggested;
                 _appController.P2atcSettings.Save();
                 // The monitor is started only on a disabled-to-enabled switch, after Save, so it
                 // runs with the stored options; disabling does not stop it here.
-                if (changed)
+                if (justEnabled)
                 {
                     _appController.StartP2AtcMonitor();
                 }
@@ -185,20 +184,20 @@ namespace DalviVio.Presentation
             return settings.ExitWithMsfs;
         }
 
-        public void ChangeMinimizedStart(bool @checked)
+        public void ChangeMinimizedStart(bool startMinimized)
         {
             if (_appController.Settings != null)
             {
-                _appController.Settings.Minimized = @checked;
+                _appController.Settings.Minimized = startMinimized;
                 _appController.Settings.Save();
             }
         }
 
-        public void ChangeExitWithMsfs(bool @checked)
+        public void ChangeExitWithMsfs(bool exitWithMsfs)
         {
             if (_appController.Settings != null)
             {
-                _appController.Settings.ExitWithMsfs = @checked;
+                _appController.Settings.ExitWithMsfs = exitWithMsfs;
                 _appController.Settings.Save();
             }
         }

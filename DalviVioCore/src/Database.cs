@@ -866,8 +866,8 @@ pilotbookId INTEGER default 0);";
             if (version == 29)
             {
                 // Shortcut rows are added by the Shortcut helper rather than by raw SQL.
-                Shortcut.CreateShortcut("fsleft", new Shortcut(1, 65));
-                Shortcut.CreateShortcut("fsright", new Shortcut(1, 69));
+                Shortcut.CreateShortcut(Shortcut.FSLEFT, new Shortcut(1, 65));
+                Shortcut.CreateShortcut(Shortcut.FSRIGHT, new Shortcut(1, 69));
 
                 Database.DalviVioWrite(@"PRAGMA user_version=30");
                 version++;
